@@ -15,7 +15,6 @@ namespace Gridshell.GHComponents
 
     using Gridshell;
     using Gridshell.GSModel;
-    using Gridshell.IO_tools;
     using Gridshell.GHData;
 
     

@@ -16,10 +16,8 @@ using Rhino.Geometry;
 
 using Gridshell.GHData;
 using Gridshell.GSModel;
-using Gridshell.Utils;
 
 using Marsupilami;
-using Marsupilami.Eval;
 using Marsupilami.DRModel;
 using GH_IO.Serialization;
 using Rhino.Collections;

@@ -9,7 +9,6 @@ using Gridshell.GSModel;
 
 using System.Linq;
 using Grasshopper.Kernel.Data;
-using Gridshell.GHUtils;
 using System.Windows.Forms;
 using Marsupilami.DRModel;
 

@@ -5,7 +5,6 @@ using Rhino.Geometry;
 
 using Gridshell.GHData;
 using Gridshell.GSModel;
-using Gridshell.BaseGS;
 
 namespace Gridshell.GHComponents
 {

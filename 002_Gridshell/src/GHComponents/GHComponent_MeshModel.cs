@@ -14,7 +14,6 @@ using Rhino.UI;
 using Gridshell.Tools;
 using Gridshell.GSModel;
 using Gridshell.GHData;
-using Gridshell.DiscretFiber;
 
 namespace Gridshell.GHComponents
 {

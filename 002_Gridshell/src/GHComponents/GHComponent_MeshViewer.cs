@@ -17,7 +17,6 @@ using GH_IO.Serialization;
 
 using Gridshell;
 using Gridshell.Tools;
-using Gridshell.DiscretFiber;
 using Gridshell.GSModel;
 using Gridshell.GHData;
 

@@ -256,8 +256,8 @@ namespace Gridshell.GSModel
         {
             subfacet_pts = new List<Point3d>();
 
-            GSMasterNode SubFacet_adj_H, SubFacet_adj_V, SubFacet_adj_V_2, SubFacet_adj_H_2, SubFacet_MC_Adj;
-            Point3d SubFacet_Centroid;
+            GSMasterNode SubFacet_adj_H, SubFacet_adj_V, SubFacet_adj_V_2, SubFacet_adj_H_2;
+            Point3d SubFacet_Centroid, SubFacet_MC_Adj;
             // The count starts at 1 because SF[0,0], the master node, is taken as present. Each
             // existing neighbour of the quarter adds one.
             int count = 1;

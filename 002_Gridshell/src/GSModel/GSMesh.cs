@@ -247,7 +247,7 @@ namespace Gridshell.GSModel
                 if (DIR[0] == false)
                 {
                     // The master node is part of a horizontal polyline
-                    P.TryGetGSPolyline("H", out gspl, ref INT_PointIndex);
+                    P.TryGetGSPolyline("H", ref gspl, ref INT_PointIndex);
                     PList = gspl.GetINTMasterNodeList();
                     INT_PointIndex = PList.IndexOf(P); //can be used T order instead
 
@@ -316,7 +316,7 @@ namespace Gridshell.GSModel
                 if (DIR[1] == false)
                 {
                     // The master node is part of a vertical polyline
-                    P.TryGetGSPolyline("V", out gspl, ref INT_PointIndex);
+                    P.TryGetGSPolyline("V", ref gspl, ref INT_PointIndex);
                     PList = gspl.GetINTMasterNodeList();
                     INT_PointIndex = PList.IndexOf(P);
 

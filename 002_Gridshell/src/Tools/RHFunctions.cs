@@ -515,7 +515,7 @@ namespace Gridshell.Tools
         /// </summary>
         /// <param name="points">série de points</param>
         /// <returns></returns>
-        public static Point3d Centroid(List<Point3d> points)
+        public static Point3d Centroid(this List<Point3d> points)
         {
             int n = points.Count;
             double sumX = 0; double sumY = 0; double sumZ = 0;

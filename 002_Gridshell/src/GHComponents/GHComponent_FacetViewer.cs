@@ -106,6 +106,7 @@ namespace Gridshell.GHComponents
           }
         }
       }
+      DA.SetDataList(0, type);
       DA.SetDataList(1, srf);
       DA.SetDataList(2, pt);
       DA.SetDataList(3, areavect);

@@ -525,10 +525,9 @@ namespace Gridshell.GHComponents
 
                 default:
                     hole_triangulation = false;
-                    // Reserves nd / T_rate + 1 diagonal slots, one per diagonal hit by stepping 0,
-                    // T_rate, 2*T_rate and so on below nd. When T_rate divides nd exactly, the
-                    // loop below fills one slot fewer, and the last element stays null.
-                    e = this.nH + this.nV + (nd / T_rate + 1); ;
+                    // Reserves one diagonal slot per diagonal hit by stepping 0, T_rate, 2*T_rate
+                    // and so on below nd, that is nd / T_rate rounded up.
+                    e = this.nH + this.nV + (nd + T_rate - 1) / T_rate; ;
                     break;
             }
 
@@ -641,8 +640,7 @@ namespace Gridshell.GHComponents
             {
                 // Diagonals are sampled every T_rate-th curve, so diagonal num lands in element
                 // slot nH + nV + num / T_rate. Example: nd = 10 and T_rate = 3 take diagonals 0,
-                // 3, 6 and 9 into slots nH+nV+0 to nH+nV+3. The array was sized nd / T_rate + 1 =
-                // 4 slots, which matches this case.
+                // 3, 6 and 9 into slots nH+nV+0 to nH+nV+3, the 4 slots the array was sized to.
                 for (num = 0; num < nd; num += T_rate)
                 {
 

@@ -613,10 +613,9 @@ namespace Gridshell.GHComponents
 
             // Pick only every step-th diagonal polyline
             int step = 2;
-            // Room for nH+nV+n/step+1 elements. Example: n = 7 diagonals, step 2 uses indices
-            // 0,2,4,6 → 4 slots, and 7/2+1 = 4. For even n, say 6, it reserves 4 slots but fills
-            // only 3, so the last entry stays null.
-            int size_element = nH + nV + (int)n/step + 1;
+            // Room for nH+nV elements plus n/step rounded up. Example: n = 7 diagonals, step 2
+            // uses indices 0,2,4,6 → 4 slots; n = 6 uses 0,2,4 → 3 slots.
+            int size_element = nH + nV + (n + step - 1) / step;
 
             int cC;
             Vector3d[] p;

@@ -861,7 +861,7 @@ namespace Gridshell.Tools
             C0[n_el - 1] = 0;
             // The last segment is written after the loop because the loop stops before index n_el
             // - 2.
-            delta_L[n_el - 2] = L1[n_el - 2] - L0[n_el - 2];
+            delta_L[n_el - 2] = (L1[n_el - 2] - L0[n_el - 2]) / L0[n_el - 2];
             delta_C[n_el - 2] = Math.Max(C0[n_el - 1], C0[n_el - 2]);
         }
     }

@@ -1,0 +1,62 @@
+// Stand-in for Rhino (RhinoCommon): the host CAD program can't be had here.
+using System;
+using System.Collections.Generic;
+using Rhino.DocObjects.Tables;
+using Rhino.Geometry;
+
+namespace Rhino
+{
+    /// <summary>The Rhino document: here, only an in-memory object table.</summary>
+    public class RhinoDoc
+    {
+        private static readonly RhinoDoc active = new RhinoDoc();
+        private readonly ObjectTable objects = new ObjectTable();
+
+        public static RhinoDoc ActiveDoc
+        {
+            get { return active; }
+        }
+
+        public ObjectTable Objects
+        {
+            get { return objects; }
+        }
+    }
+}
+
+namespace Rhino.DocObjects
+{
+    /// <summary>Placeholder: code imports this namespace but uses nothing from it.</summary>
+    public class ObjectAttributes
+    {
+    }
+}
+
+namespace Rhino.DocObjects.Tables
+{
+    /// <summary>The document's objects: polylines kept in memory, keyed by a new Guid.</summary>
+    public sealed class ObjectTable
+    {
+        private readonly Dictionary<Guid, Polyline> polylines = new Dictionary<Guid, Polyline>();
+
+        public Guid AddPolyline(IEnumerable<Point3d> points)
+        {
+            Guid id = Guid.NewGuid();
+            lock (polylines) polylines.Add(id, new Polyline(points));
+            return id;
+        }
+
+        /// <summary>Number of objects added.</summary>
+        public int Count
+        {
+            get { lock (polylines) return polylines.Count; }
+        }
+
+        /// <summary>The polyline added under this id, or null.</summary>
+        public Polyline FindPolyline(Guid id)
+        {
+            Polyline pl;
+            lock (polylines) return polylines.TryGetValue(id, out pl) ? pl : null;
+        }
+    }
+}

@@ -76,11 +76,10 @@ namespace Rhino.Geometry.Intersect
     /// </summary>
     public static class Intersection
     {
-        /// <summary>A crossing of a curve with a face: curve parameter and point, face index, (u, v) and point.</summary>
+        /// <summary>A crossing of a curve with a face: curve parameter and point, face (u, v) and point.</summary>
         internal struct Hit
         {
             internal double T, U, V;
-            internal int Face;
             internal Point3d CurvePoint, Point;
         }
 
@@ -149,7 +148,7 @@ namespace Rhino.Geometry.Intersect
             {
                 double[] ts = curve.SampleParameters();
                 List<Hit> hits = new List<Hit>();
-                FaceHits(curve, ts, Points(curve, ts), surface, 0, tolerance, hits);
+                FaceHits(curve, ts, Points(curve, ts), surface, tolerance, hits);
                 foreach (Hit h in Distinct(hits, tolerance))
                     events.Add(new IntersectionEvent(false, h.CurvePoint, h.Point, h.T, h.U));
                 return new CurveIntersections(events);
@@ -254,7 +253,7 @@ namespace Rhino.Geometry.Intersect
             Point3d[] ps = Points(curve, ts);
             List<Hit> hits = new List<Hit>();
             for (int i = 0; i < brep.Surfaces.Count; i++)
-                FaceHits(curve, ts, ps, brep.Surfaces[i], i, tolerance, hits);
+                FaceHits(curve, ts, ps, brep.Surfaces[i], tolerance, hits);
             return Distinct(hits, tolerance);
         }
 
@@ -302,7 +301,7 @@ namespace Rhino.Geometry.Intersect
         /// Crossings of the curve with one face: each chord of the sampled curve is cut with the
         /// triangles of the face's grid, and every cut seeds a Newton solve of C(t) = S(u, v).
         /// </summary>
-        private static void FaceHits(Curve curve, double[] ts, Point3d[] ps, Surface face, int index, double tolerance, List<Hit> hits)
+        private static void FaceHits(Curve curve, double[] ts, Point3d[] ps, Surface face, double tolerance, List<Hit> hits)
         {
             int nu = face.GridU, nv = face.GridV;
             Point3d[] g = Grid(face);
@@ -345,10 +344,7 @@ namespace Rhino.Geometry.Intersect
                                 face.U0 + (face.U1 - face.U0) * gu / nu,
                                 face.V0 + (face.V1 - face.V0) * gv / nv,
                                 tolerance, out h))
-                            {
-                                h.Face = index;
                                 hits.Add(h);
-                            }
                         }
                     }
                 }
@@ -454,7 +450,7 @@ namespace Rhino.Geometry.Intersect
                         continue;
                     double q = -0.5 * (b + (b >= 0 ? 1 : -1) * Math.Sqrt(disc));
                     double len = Math.Sqrt(a);
-                    double before = k == 0 ? tolerance / len : 1e-12, after = k == last ? tolerance / len : 1e-12;
+                    double before = k == 0 ? tolerance / len : 1e-9, after = k == last ? tolerance / len : 1e-9;
                     foreach (double u in new double[] { q / a, q != 0 ? c / q : double.NaN })
                     {
                         if (!(u >= -before && u <= 1 + after))

@@ -32,8 +32,6 @@ namespace Grasshopper.Kernel
         {
         }
 
-        public IList<GH_Component> Objects { get { return components.AsReadOnly(); } }
-
         /// <summary>Adds the component to the document; update is ignored.</summary>
         public void AddObject(GH_Component component, bool update)
         {

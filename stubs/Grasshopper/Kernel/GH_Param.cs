@@ -70,11 +70,6 @@ namespace Grasshopper.Kernel
         {
             volatileData = tree ?? new DataTree<object>();
         }
-
-        public override string ToString()
-        {
-            return NickName + " (" + TypeName + ")";
-        }
     }
 
     /// <summary>The built-in parameters (Number, Curve, ...), told apart by their type name only.</summary>

@@ -21,6 +21,7 @@ namespace Marsupilami.DRModel
     public enum KinematicConstraintTypes {Spherical, Cylindrical, Planar, PlanarOneWay, NurbsCrv, NurbsSrf}
     public enum MechanicalConstraintTypes {Spring, PointAttractor, PlaneAttractor, SurfaceAttractor}
     public enum LinkConstraintTypes { SingleJoint, ExcentricSingleJoint, MultipleJoint }
+
     /// <summary>
     /// A constraint of a dynamic-relaxation model. It names its nodes by (element index, node
     /// index), the element index being the element's slot in the array handed to DRRelax.
@@ -29,7 +30,7 @@ namespace Marsupilami.DRModel
     {
         internal ConstraintTypes Type;
 
-        protected DRConstraint(ConstraintTypes type)
+        internal DRConstraint(ConstraintTypes type)
         {
             this.Type = type;
         }

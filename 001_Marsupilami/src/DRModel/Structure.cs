@@ -20,15 +20,17 @@ namespace Marsupilami.DRModel
 	public delegate void DEL_X(ref Vector3d[][] Xt);
 	public delegate void DEL_R(ref Vector3d[][] Xt, ref Vector3d[][] Rt);
 	public delegate void DEL_LM(ref double[][] lmt);
+
 	/// <summary>
 	/// Dynamic relaxation with kinetic damping over an [element][node] state: element k of the
 	/// array owns row k, and constraints name nodes by (element, node). Each Run() is one
 	/// explicit step: V += dt·R/M, X += dt·V, then the joints and the kinematic constraints
-	/// are imposed and Ect = Σ ½·M·V² is measured. When Ect falls (a kinetic-energy peak has been
-	/// passed) the positions go back one step, nearer the peak, and the motion restarts from rest.
-	/// The residual R (external loads + internal forces + springs, summed over each joint) and the
-	/// lumped masses M (dt²/2 times the nodal stiffness, summed over each joint) are then
-	/// evaluated at the new positions, so every output describes the same state.
+	/// are imposed and Ect = Σ ½·M·V² is measured (a joint counted once). When Ect falls (a
+	/// kinetic-energy peak has been passed) the positions go back to the estimated peak and the
+	/// motion restarts from rest. The residual R (external loads + internal forces + springs,
+	/// summed over each joint) and the lumped masses M (dt²/2 times the nodal stiffness, summed
+	/// over each joint) are then evaluated at the new positions, so every output describes the
+	/// same state. The step dt is the first element's (the callers give every element 1.0).
 	/// </summary>
 	public class DRRelax
 	{
@@ -37,12 +39,14 @@ namespace Marsupilami.DRModel
 		private List<Joint> joints = new List<Joint>();
 		private double dt;
 
-		private Vector3d[][] xt, xprev, vt, rt;
+		private Vector3d[][] xt, xprev, vt, vprev, rt;
 		private double[][] lmt;
 		private double[][] weight;
 
 		private double ect;
 		private double ectPrev = 0.0;
+		private double ectPrev2 = 0.0;
+		private int sinceRestart = 0;
 		private bool restart = true;
 		private int steps = 0;
 
@@ -72,6 +76,7 @@ namespace Marsupilami.DRModel
 			int ne = elements.Length;
 			xt = new Vector3d[ne][];
 			xprev = new Vector3d[ne][];
+			vprev = new Vector3d[ne][];
 			vt = new Vector3d[ne][];
 			rt = new Vector3d[ne][];
 			lmt = new double[ne][];
@@ -81,6 +86,7 @@ namespace Marsupilami.DRModel
 				int n = elements[k].CountNodes;
 				xt[k] = (Vector3d[])elements[k].Xi.Clone();
 				xprev[k] = new Vector3d[n];
+				vprev[k] = new Vector3d[n];
 				vt[k] = new Vector3d[n];
 				rt[k] = new Vector3d[n];
 				lmt[k] = new double[n];
@@ -146,6 +152,9 @@ namespace Marsupilami.DRModel
 		/// </summary>
 		public void Run()
 		{
+			for (int k = 0; k < xt.Length; k++)
+				for (int i = 0; i < xt[k].Length; i++)
+					vprev[k][i] = vt[k][i];
 			Accelerate(restart ? 0.5 : 1.0);
 			for (int k = 0; k < xt.Length; k++)
 			{
@@ -162,25 +171,38 @@ namespace Marsupilami.DRModel
 
 			ect = KineticEnergy();
 			steps++;
+			sinceRestart++;
 
-			// Kinetic damping: a falling energy means the peak lies between the last two
-			// positions; go back to the previous one and restart from rest.
+			// Kinetic damping: a falling energy means the peak has been passed, between the
+			// last three energies (half steps t-3/2, t-1/2, t+1/2). The parabola through them puts
+			// it at t-1/2+q; the positions are set back there, X(t) + (q-1/2)·dt·V(t-1/2), and the
+			// motion restarts from rest.
 			if (ect < ectPrev)
 			{
+				double q = 0.0;
+				double curv = ectPrev2 - 2.0 * ectPrev + ect;
+				if (sinceRestart > 2 && curv < 0.0)
+					q = Math.Max(-0.5, Math.Min(0.5, 0.5 * (ectPrev2 - ect) / curv));
+				double back = (q - 0.5) * dt;
 				for (int k = 0; k < xt.Length; k++)
 				{
 					for (int i = 0; i < xt[k].Length; i++)
 					{
-						xt[k][i] = xprev[k][i];
+						xt[k][i] = xprev[k][i] + back * vprev[k][i];
 						vt[k][i] = Vector3d.Zero;
 					}
 				}
+				if (imposePositions != null)
+					imposePositions(ref xt);
 				restart = true;
 				ectPrev = 0.0;
+				ectPrev2 = 0.0;
+				sinceRestart = 0;
 			}
 			else
 			{
 				restart = false;
+				ectPrev2 = ectPrev;
 				ectPrev = ect;
 			}
 			Update();
@@ -234,7 +256,7 @@ namespace Marsupilami.DRModel
 			info.Add("Nodes : " + CountNodes);
 			info.Add("Constraints : " + constraints.Count + Tally(constraintKinds));
 			info.Add("Joints : " + joints.Count);
-			info.Add("Loads : " + Tally(loadKinds).Trim());
+			info.Add("Loads : " + Tally(loadKinds).Trim(' ', '(', ')'));
 			info.Add("dt : " + dt);
 			info.Add("Steps : " + steps);
 			info.Add("Ect : " + ect.ToString("E3"));

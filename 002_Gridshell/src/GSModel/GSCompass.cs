@@ -810,7 +810,7 @@ namespace Gridshell.GSModel
             {
                 // On these diagonals, column minus row stays constant. The spacing test is taken
                 // relative to the crossing's difference.
-                if ((j + origin[1] - origin[0] + offset) % rf == 0)
+                if ((j + origin[1] - origin[0] - offset) % rf == 0)
                 {
                     int k = j;
                     int i = 0;

@@ -842,8 +842,8 @@ namespace Gridshell.Tools
 
             for(int i = 1; i < n_el - 1; i++)
             {
-                L0[i - 1] = (P0[i + 1]).DistanceTo(P0[i]);
-                L1[i - 1] = (Pt[i + 1]).DistanceTo(Pt[i]);
+                L0[i - 1] = (P0[i]).DistanceTo(P0[i - 1]);
+                L1[i - 1] = (Pt[i]).DistanceTo(Pt[i - 1]);
                 // Curvature is taken from the deformed polyline Pt at interior vertices. End
                 // vertices keep a curvature of 0.
                 c1 = new Circle(Pt[i - 1], Pt[i], Pt[i + 1]);

@@ -46,6 +46,7 @@ namespace Marsupilami.DRModel
 		private double ect;
 		private double ectPrev = 0.0;
 		private double ectPrev2 = 0.0;
+		private double ectPeak = 0.0;
 		private int sinceRestart = 0;
 		private bool restart = true;
 		private int steps = 0;
@@ -195,6 +196,7 @@ namespace Marsupilami.DRModel
 				if (imposePositions != null)
 					imposePositions(ref xt);
 				restart = true;
+				ectPeak = ectPrev;
 				ectPrev = 0.0;
 				ectPrev2 = 0.0;
 				sinceRestart = 0;
@@ -209,11 +211,13 @@ namespace Marsupilami.DRModel
 		}
 
 		/// <summary>
-		/// Kinetic energy after the last step (before a kinetic-damping reset).
+		/// Kinetic energy after the last step (before a kinetic-damping reset), or the energy of the
+		/// last peak while that is larger: a step just after a reset starts from rest, and its low
+		/// energy must not pass for equilibrium.
 		/// </summary>
 		public double Ect
 		{
-			get { return ect; }
+			get { return Math.Max(ect, ectPeak); }
 		}
 
 		/// <summary>
@@ -259,7 +263,7 @@ namespace Marsupilami.DRModel
 			info.Add("Loads : " + Tally(loadKinds).Trim(' ', '(', ')'));
 			info.Add("dt : " + dt);
 			info.Add("Steps : " + steps);
-			info.Add("Ect : " + ect.ToString("E3"));
+			info.Add("Ect : " + Ect.ToString("E3"));
 			info.Add("Eclim : " + Eclim.ToString("E3"));
 			return info;
 		}

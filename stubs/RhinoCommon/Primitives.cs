@@ -28,7 +28,6 @@ namespace Rhino.Geometry
         public Point3d Origin { get { return origin; } set { origin = value; } }
         public Vector3d XAxis { get { return xAxis; } }
         public Vector3d YAxis { get { return yAxis; } }
-        public Vector3d ZAxis { get { return zAxis; } }
         public Vector3d Normal { get { return zAxis; } }
     }
 

@@ -51,12 +51,5 @@ namespace Rhino.DocObjects.Tables
         {
             get { lock (polylines) return polylines.Count; }
         }
-
-        /// <summary>The polyline added under this id, or null.</summary>
-        public Polyline FindPolyline(Guid id)
-        {
-            Polyline pl;
-            lock (polylines) return polylines.TryGetValue(id, out pl) ? pl : null;
-        }
     }
 }

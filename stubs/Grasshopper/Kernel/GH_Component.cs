@@ -93,9 +93,6 @@ namespace Grasshopper.Kernel
             foreach (IGH_Param param in parameters.Input)
             {
                 List<object> items = ((IGH_ParamData)param).PersistentItems;
-                DataTree<object> tree = new DataTree<object>();
-                if (items != null) tree.AddRange(items, new GH_Path(0));
-                ((IGH_ParamData)param).SetVolatileData(tree);
                 if (!param.Optional && (items == null || items.Count == 0))
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Input parameter " + param.NickName + " failed to collect data");

@@ -18,7 +18,7 @@ namespace Grasshopper.Kernel
         string TypeName { get; }
         /// <summary>Replaces the stored items of an input (what a user types or internalises); no values = an empty input.</summary>
         void SetPersistentData(params object[] values);
-        /// <summary>The data of the last solution: the items an output was given, or the items an input collected.</summary>
+        /// <summary>The data an output was given in the last solution.</summary>
         IGH_DataTree VolatileData { get; }
     }
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
-using Grasshopper.Kernel.Types;
 using Gridshell.GHComponents;
 using Marsupilami;
 using Marsupilami.DRModel;
@@ -18,20 +17,14 @@ namespace PluginTests
     [Collection("MessageLoop")]
     public class MarsupilamiTests
     {
-        static object Raw(object o)
-        {
-            IGH_Goo g = o as IGH_Goo;
-            return g != null ? g.ScriptVariable() : o;
-        }
-
         static List<double> Nums(IGH_DataTree t, int b)
         {
-            return t.Branch(b).Cast<object>().Select(o => Convert.ToDouble(Raw(o))).ToList();
+            return t.Branch(b).Cast<object>().Select(o => Convert.ToDouble(o)).ToList();
         }
 
         static List<Vector3d> Vecs(IGH_DataTree t, int b)
         {
-            return t.Branch(b).Cast<object>().Select(o => { object r = Raw(o); return r is Point3d ? new Vector3d((Point3d)r) : (Vector3d)r; }).ToList();
+            return t.Branch(b).Cast<object>().Select(o => o is Point3d ? new Vector3d((Point3d)o) : (Vector3d)o).ToList();
         }
 
         static IGH_DataTree Out(GH_Component c, int i)

@@ -108,7 +108,7 @@ namespace Rhino.Geometry
         {
             double dist;
             int face = Closest(testPoint, out s, out t, out closestPoint, out dist);
-            ci = new ComponentIndex(face);
+            ci = new ComponentIndex();
             normal = Vector3d.Zero;
             if (face < 0 || (maximumDistance > 0 && dist > maximumDistance))
                 return false;

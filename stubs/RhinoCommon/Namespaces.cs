@@ -6,10 +6,6 @@ namespace Rhino.Commands
     /// <summary>Placeholder.</summary>
     public enum Result
     {
-        Success,
-        Cancel,
-        Nothing,
-        Failure
     }
 }
 

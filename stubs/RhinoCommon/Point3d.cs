@@ -35,9 +35,9 @@ namespace Rhino.Geometry
             get { return new Point3d(0, 0, 0); }
         }
 
-        public double X { get { return x; } set { x = value; } }
-        public double Y { get { return y; } set { y = value; } }
-        public double Z { get { return z; } set { z = value; } }
+        public double X { get { return x; } }
+        public double Y { get { return y; } }
+        public double Z { get { return z; } }
 
         public double DistanceTo(Point3d other)
         {

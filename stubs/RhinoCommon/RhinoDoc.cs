@@ -24,14 +24,6 @@ namespace Rhino
     }
 }
 
-namespace Rhino.DocObjects
-{
-    /// <summary>Placeholder: code imports this namespace but uses nothing from it.</summary>
-    public class ObjectAttributes
-    {
-    }
-}
-
 namespace Rhino.DocObjects.Tables
 {
     /// <summary>The document's objects: polylines kept in memory, keyed by a new Guid.</summary>

@@ -294,6 +294,10 @@ namespace PluginTests
             Assert.Equal(3, strain.Length);
             for (int i = 0; i < 3; i++) Assert.Equal(4 * Math.Sin((a[i + 1] - a[i]) / 2) - 1, strain[i], 9);
             Assert.All(curv, c => Assert.Equal(0.5, c, 9));
+            // Stretched by 10 % and kept straight: no curvature.
+            RHFunctions.Deformation(p0, new Polyline(p0.Select(p => new Point3d(1.1 * p.X, 0, 0))), out strain, out curv);
+            Assert.All(strain, e => Assert.Equal(0.1, e, 9));
+            Assert.All(curv, c => Assert.Equal(0, c));
         }
 
         static readonly Vector3d[] Prop = { new Vector3d(100, 1, 1), new Vector3d(100, 1, 1), new Vector3d(100, 1, 1) };

@@ -7,15 +7,13 @@ namespace Grasshopper.Kernel
     public enum GH_ParamAccess
     {
         item,
-        list,
-        tree
+        list
     }
 
     /// <summary>Where a component shows on its toolbar panel.</summary>
     [Flags]
     public enum GH_Exposure
     {
-        hidden = -1,
         primary = 2,
         secondary = 4,
         tertiary = 8
@@ -24,7 +22,6 @@ namespace Grasshopper.Kernel
     /// <summary>Level of a runtime message.</summary>
     public enum GH_RuntimeMessageLevel
     {
-        Blank,
         Remark,
         Warning,
         Error

@@ -38,7 +38,13 @@ namespace Rhino.DocObjects.Tables
             return id;
         }
 
-        /// <summary>Number of objects added.</summary>
+        /// <summary>Removes the object; false when there is none with that id.</summary>
+        public bool Delete(Guid objectId, bool quiet)
+        {
+            lock (polylines) return polylines.Remove(objectId);
+        }
+
+        /// <summary>Number of objects in the table.</summary>
         public int Count
         {
             get { lock (polylines) return polylines.Count; }

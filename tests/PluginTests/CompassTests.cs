@@ -103,6 +103,11 @@ namespace PluginTests
             Assert.Equal(expected, flag);
             Assert.All(arms, c => Assert.Null(c));
             Assert.Equal(new Point3d(7, 7, 7), pt);
+            // Meshing from these two curves reports the flag instead of meshing.
+            int[] res;
+            TimeSpan[] ts;
+            Assert.Null(new Compass(0.001, 0).CompassMethod(Hypar(0, 5), Pl(-3, 0, 0, 3, 0, 0), Pl(-2, yEnds, 0, 0, yMiddle, 0, 2, yEnds, 0), 1.0, 1, out res, out ts));
+            Assert.Equal(expected, res[0]);
         }
 
         [Theory]
@@ -125,6 +130,33 @@ namespace PluginTests
                 Assert.Equal(7, RHFunctions.GetPolylinesD1(T).Count);
                 Assert.Equal(7, RHFunctions.GetPolylinesD2(T).Count);
             }
+        }
+
+        [Fact]
+        public void MeshDirectrix_AnArmShorterThanWKeepsOnlyItsStart()
+        {
+            Curve arm = Pl(0, 0, 0, 0.5, 0, 0);
+            int res = -1;
+            TimeSpan ts = TimeSpan.Zero;
+            var g = new GSCompass();
+            g.IntersectionTolerance = 0.001;
+            Assert.Equal(new[] { Point3d.Origin }, new Compass(0.001, 0).MeshDirectrix(Hypar(0, 5), arm, 1, ref res, ref ts));
+            Assert.Equal(new[] { Point3d.Origin }, g.MeshDirectrix(Hypar(0, 5), arm, 1, ref res, ref ts));
+            Assert.Equal(new[] { Point3d.Origin }, PyScripts.MeshDirectrix(arm, 1, 0.001, 0));
+            // The grid is meshed from the other three arms.
+            Curve[] arms = Arms(1, 0, 0, 1);
+            arms[0] = arm;
+            int[] r;
+            TimeSpan[] t;
+            AssertLines(RHFunctions.GetPolylinesV(new Compass(0.001, 0).CompassMethod(Hypar(0, 5), arms, 1.0, 1, out r, out t)), 3, 5, 1.0, 0);
+        }
+
+        [Fact]
+        public void SortContourPoints_KeepsPointsAtTheSameAngle()
+        {
+            // A closed square contour, its first point repeated at the end.
+            var pts = new List<Point3d> { new Point3d(1, 0, 0), new Point3d(0, 1, 0), new Point3d(-1, 0, 0), new Point3d(0, -1, 0), new Point3d(1, 0, 0) };
+            Assert.Equal(new[] { pts[3], pts[0], pts[0], pts[1], pts[2] }, RHFunctions.SortContourPoints(pts, Point3d.Origin));
         }
 
         [Fact]

@@ -54,9 +54,8 @@ namespace PluginTests
         public void SimpleElastica_PinnedBeamUnderLoadBendsSymmetrically()
         {
             var c = new GHComponent_SimpleElastica();
-            // SrfConstraint is not optional, so it gets a surface that the model builds and does not use.
-            Surface srf = NurbsSurface.CreateFromCorners(new Point3d(0, -1, 0), new Point3d(10, -1, 0), new Point3d(10, 1, 0), new Point3d(0, 1, 0));
-            GH_Document doc = Run.Solve(c, Line(11, 10), 10.0, 2000, true, null, srf);
+            // CrvConstraint and SrfConstraint are optional and left empty.
+            GH_Document doc = Run.Solve(c, Line(11, 10), 10.0, 2000, true);
             SolveUntil(doc, () => c.rel, 200);
             NoErrors(c);
             List<Vector3d> x = Vecs(Out(c, 2), 0);
@@ -72,6 +71,17 @@ namespace PluginTests
                 Assert.True(Math.Abs(m[i]) > 1e-6 && Math.Sign(m[i]) == Math.Sign(m[5]));
             }
             Assert.True(Math.Abs(m[0]) < 1e-3 * Math.Abs(m[5]) && Math.Abs(m[10]) < 1e-3 * Math.Abs(m[5]));
+        }
+
+        [Fact]
+        public void ElasticaAndCatenary_ACurveThatIsNotAPolylineIsAnError()
+        {
+            Curve arc = new Circle(new Point3d(0, 0, 0), new Point3d(5, 0, -2), new Point3d(10, 0, 0)).ToNurbsCurve();
+            foreach (GH_Component c in new GH_Component[] { new GHComponent_SimpleElastica(), new GHComponent_SimpleCatenary() })
+            {
+                Run.Solve(c, arc, 10.0, 10, true);
+                Assert.Equal(new[] { "Pi is not a polyline" }, c.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+            }
         }
 
         [Fact]
@@ -101,6 +111,33 @@ namespace PluginTests
         }
 
         [Fact]
+        public void ParametricSimpleElasticaAndPantin_ResetAndLoopLimits()
+        {
+            var xi = Enumerable.Range(0, 11).Select(i => new Vector3d(i, 0, 0)).ToList();
+            var pts = new List<Point3d> { new Point3d(0, 0, 0), new Point3d(10, 0, 0) };
+            var f = xi.Select(v => new Vector3d(0, 0, -1)).ToList();
+            // One stiffness for two supports (the last one is reused), N_refresh 0 refused.
+            var c = new GHComponent_ParametricSimpleElastica();
+            GH_Document doc = Run.Solve(c, xi, xi, new object[] { new Vector3d(1e4, 1, 1) }, pts, new object[] { new Vector3d() }, f, 1, 0, true);
+            Assert.Equal(new[] { "N_refresh must be at least 1" }, c.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+            Assert.Null(c.solver);
+            // Then N_refresh 5 on the same reset value starts the run, and N_max 1 ends it at once.
+            Run.Set(c, null, null, null, null, null, null, null, 5);
+            doc.NewSolution(false);
+            Assert.True(doc.RunMessageLoop(10000));
+            NoErrors(c);
+            Assert.Equal("ended", c.RuntimeMessages(GH_RuntimeMessageLevel.Remark).Last());
+            Assert.Equal(3, Nums(Out(c, 7), 0).Count);
+            Assert.Equal(2, c.constraints.Count(k => k is DRKinematicConstraint));
+            // Pantin's first solve with reset true runs too.
+            var p = new GHComponent_Pantin();
+            doc = Run.Solve(p, new Point3d(2, 0, 0), new Point3d(-1, 1, 0), new Point3d(-1, -1, 0), 1.8, 1.8, 1.8, 1, 5, true);
+            Assert.True(doc.RunMessageLoop(10000));
+            NoErrors(p);
+            Assert.Equal("ended", p.RuntimeMessages(GH_RuntimeMessageLevel.Remark).Last());
+        }
+
+        [Fact]
         public void MultipleElastica_JoinsCrossingsAndWritesItsTables()
         {
             // Two H laths (y = 1, 2) of four nodes and two longer V laths (x = 1, 2) of five nodes,
@@ -112,7 +149,7 @@ namespace PluginTests
                 h.Add(new PolylineCurve(Enumerable.Range(0, 4).Select(i => new Point3d(i, j, 0))));
                 v.Add(new PolylineCurve(Enumerable.Range(0, 5).Select(i => new Point3d(j, i, 0))));
             }
-            string dir = @"C:\Documents and Settings\Administrateur\Bureau\";
+            string dir = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) + Path.DirectorySeparatorChar;
             var c = new GHComponent_MultipleElastica();
             try
             {
@@ -141,6 +178,12 @@ namespace PluginTests
                 SolveUntil(d2, () => a.rel, 200);
                 NoErrors(a);
                 Assert.True(Vecs(Out(a, 2), 0)[2].Z > 0 && Vecs(Out(a, 2), 1)[2].Z > 0);
+                // The surface disconnected, a restart builds the laths without the attractor.
+                a.Params.Input[5].SetPersistentData();
+                Run.Set(a, null, null, null, null, false);
+                d2.NewSolution(false);
+                SolveUntil(d2, () => a.rel, 200);
+                Assert.True(Vecs(Out(a, 2), 0)[2].Z < 0);
             }
             finally
             {
@@ -182,11 +225,12 @@ namespace PluginTests
         {
             var c = new GHComponent_CableBracingTruss();
             int before = Rhino.RhinoDoc.ActiveDoc.Objects.Count;
-            // The first solve builds the truss twice (RAZ, then the new L0), two cable polylines each.
+            // The first solve builds the truss twice (RAZ, then the new L0); each rebuild's two cable
+            // polylines replace the previous ones.
             GH_Document doc = Run.Solve(c, 5.0, 2000, true);
-            Assert.Equal(before + 4, Rhino.RhinoDoc.ActiveDoc.Objects.Count);
+            Assert.Equal(before + 2, Rhino.RhinoDoc.ActiveDoc.Objects.Count);
             SolveUntil(doc, () => c.rel, 200);
-            Assert.Equal(before + 4, Rhino.RhinoDoc.ActiveDoc.Objects.Count);
+            Assert.Equal(before + 2, Rhino.RhinoDoc.ActiveDoc.Objects.Count);
             NoErrors(c);
             IGH_DataTree xt = Out(c, 2);
             IGH_DataTree n = Out(c, 7);
@@ -195,6 +239,12 @@ namespace PluginTests
             Vector3d p = Vecs(xt, 0)[1];
             Assert.True((p - Vecs(xt, 1)[0]).Length < 1e-6 && (p - Vecs(xt, 3)[0]).Length < 1e-6 && (p - Vecs(xt, 10)[1]).Length < 1e-6);
             Assert.True(Vecs(xt, 6)[1].Z < 6);
+            // L0 is the cables' rest length: longer cables carry less tension.
+            double t5 = Nums(n, 9).Sum();
+            Run.Set(c, 5.5);
+            doc.NewSolution(false);
+            SolveUntil(doc, () => c.rel, 200);
+            Assert.True(Nums(Out(c, 7), 9).Sum() < t5);
         }
 
         [Fact]

@@ -73,6 +73,7 @@ namespace Marsupilami.GHComponents
         int CYCLES = 0; //inputs
 
         public DRRelax rel = null;
+        List<Guid> previews = new List<Guid>(); //preview polylines in the Rhino document
 
         /// <summary>
         /// Registers all the input parameters for this component.
@@ -133,8 +134,8 @@ namespace Marsupilami.GHComponents
             // rel stays null until the first restart, so nothing is relaxed or output before then.
             if (this.rel != null)
             {
-                // A change of L0 rebuilds the model from scratch but keeps the energy history; L0
-                // itself is not passed to TRUSS, so the rebuilt model is the same as a restart.
+                // A change of L0 rebuilds the model from scratch, with L0 as the sliding cables'
+                // rest length, but keeps the energy history.
                 if (L0 != prevL0)
                 {
                     prevL0 = L0;
@@ -300,17 +301,21 @@ namespace Marsupilami.GHComponents
                 PSII[i] = new Point3d(PB[i]);
                 VB[i] = new Vector3d(0.0, 0.0, 0.0);
             }
-            // Adds preview polylines to the active Rhino document on every rebuild; they are never
-            // removed here.
+            // Adds preview polylines to the active Rhino document on every rebuild, in place of
+            // those of the previous rebuild.
+            foreach (Guid old in previews) RH.RhinoDoc.ActiveDoc.Objects.Delete(old, true);
+            previews.Clear();
             Guid g = RH.RhinoDoc.ActiveDoc.Objects.AddPolyline(PSI);
+            previews.Add(g);
             RH.RhinoApp.WriteLine(g.ToString());
             g = RH.RhinoDoc.ActiveDoc.Objects.AddPolyline(PSII);
+            previews.Add(g);
             RH.RhinoApp.WriteLine(g.ToString());
 
-            // Cable rest lengths are 85% and 90% of the span n*l, shorter than the path, so the
-            // cables start in tension. For n = 3, l = 2: 5.1 and 5.4.
-            elements.Add(DRCableElement.CreateSlindingCableElement(3 * n, PT, n * l * 0.85, VT, dt));   //Crée un élement du model CABLE
-            elements.Add(DRCableElement.CreateSlindingCableElement(3 * n + 1, PB, n * l * 0.90, VB, dt));   //Crée un élement du model CABLE
+            // Both cables take the L0 input as rest length; one shorter than their path (6.7 for
+            // n = 3, l = 2) makes them start in tension.
+            elements.Add(DRCableElement.CreateSlindingCableElement(3 * n, PT, L0, VT, dt));   //Crée un élement du model CABLE
+            elements.Add(DRCableElement.CreateSlindingCableElement(3 * n + 1, PB, L0, VB, dt));   //Crée un élement du model CABLE
 
         }
         #endregion

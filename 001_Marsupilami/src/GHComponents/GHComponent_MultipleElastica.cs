@@ -167,6 +167,8 @@ namespace Marsupilami.GHComponents
             if (!DA.GetData<double>(2, ref excentricity)) return;
             if (!DA.GetData<int>(3, ref CYCLES)) return;
             if (!DA.GetData<bool>(4, ref RAZ)) return;
+            // A disconnected attractor input clears the surface of an earlier solve.
+            srf = null;
             DA.GetData<Surface>(5, ref srf);
 
             // Polylines are rebuilt here from the curves just read, so a rebuild always uses
@@ -202,15 +204,16 @@ namespace Marsupilami.GHComponents
 
                 // ECRITURE DES FICHIERS TXT
 
-                string adrr = @"C:\Documents and Settings\Administrateur\Bureau\";
-                // Tables are written after every rebuild and overwrite the previous files; a write
-                // failure throws before the solver is created.
-                using (StreamWriter outputFile = new StreamWriter(adrr + "Str.txt"))
+                // Tables are written after every rebuild to the current user's desktop folder,
+                // created if missing, and overwrite the previous files.
+                string adrr = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+                Directory.CreateDirectory(adrr);
+                using (StreamWriter outputFile = new StreamWriter(Path.Combine(adrr, "Str.txt")))
                 {
                     foreach (string line in STR)
                         outputFile.WriteLine(line);
                 }
-                using (StreamWriter outputFile = new StreamWriter(adrr + "CL.txt"))
+                using (StreamWriter outputFile = new StreamWriter(Path.Combine(adrr, "CL.txt")))
                 {
                     foreach (string line in CL)
                         outputFile.WriteLine(line);

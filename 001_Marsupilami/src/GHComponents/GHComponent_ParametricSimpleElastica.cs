@@ -123,11 +123,12 @@ namespace Marsupilami.GHComponents
             // running loop.
             if (!DA.GetData(8, ref loop_reset)) return;
 
-            if (loop_reset != loop_resettoogle)
+            // A component that has no solver yet starts one whatever the reset value. A reset whose
+            // inputs fail to read stops the current run and is tried again on the next solve.
+            if (loop_reset != loop_resettoogle || solver == null)
             {
                 iteration_current = 1;
-                loop_resettoogle = loop_reset;
-                flag = LoopFlag.running;
+                flag = LoopFlag.ended;
 
                 // inputs
 
@@ -150,6 +151,13 @@ namespace Marsupilami.GHComponents
 
                 if (!DA.GetData(6, ref iteration_max)) return;
                 if (!DA.GetData(7, ref iteration_groupby)) return;
+                if (iteration_groupby < 1)
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "N_refresh must be at least 1");
+                    return;
+                }
+                loop_resettoogle = loop_reset;
+                flag = LoopFlag.running;
 
 
                 Init();
@@ -171,9 +179,8 @@ namespace Marsupilami.GHComponents
                         break;
                     }
 
-                    // Equality test: an N_max of 1 or less is never matched, leaving only
-                    // convergence or ESC to end the run.
-                    if (iteration_current == iteration_max)
+                    // An N_max of 1 or less ends the run at its first continuing iteration.
+                    if (iteration_current >= iteration_max)
                     {
                         // Stop the loop when number of iterations is reached.
                         ghDocument.SolutionEnd -= new GH_Document.SolutionEndEventHandler(documentSolutionEnd);
@@ -187,7 +194,7 @@ namespace Marsupilami.GHComponents
                         flag = LoopFlag.aborted;
                         break;
                     }
-                    // An N_refresh of zero throws a division by zero here.
+                    // N_refresh is at least 1, checked at reset.
                     if (iteration_current % iteration_groupby == 0)
                     {
                         OnRefresh();
@@ -255,7 +262,8 @@ namespace Marsupilami.GHComponents
                 index = S_pts.IndexOf((Point3d)Xi[i]);
                 if (index < 0) continue;
 
-                k = S_type[index];
+                // A support past the end of S_type takes its last stiffness.
+                k = S_type[Math.Min(index, S_type.Count - 1)];
 
                 // A zero stiffness vector means a pin; any non-zero component makes an elastic
                 // spring anchored at the node's initial position.

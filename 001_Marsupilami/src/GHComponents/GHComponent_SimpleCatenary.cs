@@ -112,9 +112,12 @@ namespace Marsupilami.GHComponents
             if (!DA.GetData(2, ref CYCLES)) return;
             if (!DA.GetData(3, ref RAZ)) return;
 
-            // The return value is ignored; when the curve is not a polyline, Pi may have no
-            // points, and the indexing below would then fail.
-            crv.TryGetPolyline(out Pi);
+            // A curve that is not a polyline gives no nodes to hang the cable on.
+            if (!crv.TryGetPolyline(out Pi))
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Pi is not a polyline");
+                return;
+            }
             // Rebuild on a RAZ toggle or a change of node count, restarting from the input
             // vertices with a fresh energy history.
             if (RAZ != prevRAZ || Pi.Count != prevN)

@@ -41,8 +41,9 @@ namespace Marsupilami.GHComponents
             pManager[0].Optional = false;
             pManager[1].Optional = false;
             pManager[2].Optional = false;
-            pManager[3].Optional = true;
+            pManager[3].Optional = false;
             pManager[4].Optional = true;
+            pManager[5].Optional = true;
         }
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
         {
@@ -100,9 +101,12 @@ namespace Marsupilami.GHComponents
 
             DA.GetData(5, ref srfConstraint);
 
-            // Curves that are not polylines leave Pi without the input's vertices, so the node
-            // count may not match the curve.
-            crv.TryGetPolyline(out Pi);
+            // A curve that is not a polyline gives no nodes to build the beam on.
+            if (!crv.TryGetPolyline(out Pi))
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Pi is not a polyline");
+                return;
+            }
 
             // Rebuilds the whole model when the RAZ toggle flips (either direction) or the
             // polyline's vertex count changes; COUNT and the energy history restart with it.

@@ -181,9 +181,10 @@ namespace Gridshell.GHComponents
             //Wrap_ Cache
             if (wrap1 != wrap1_cache || wrap2 != wrap2_cache)
             {
-                // A change in either wrap value skips the grid computation. The polylines below
-                // are then rebuilt from the previous T and origin with the new wrap values. The
-                // cache is updated so the next solve with unchanged wraps recomputes.
+                // A change in either wrap value skips the grid computation, once a grid exists.
+                // The polylines below are then rebuilt from the previous T and origin with the new
+                // wrap values. The cache is updated so the next solve with unchanged wraps
+                // recomputes.
                 flag_recompute = false;
 
                 wrap1_cache = wrap1;
@@ -197,7 +198,7 @@ namespace Gridshell.GHComponents
             }
 
             //Recompute flag
-            if (flag_recompute && DA.GetData(0, ref dx1) &
+            if ((flag_recompute || T == null) && DA.GetData(0, ref dx1) &
                 DA.GetData(1, ref dx2) &
                 DA.GetData(2, ref dx3) &
                 DA.GetData(3, ref dx4))

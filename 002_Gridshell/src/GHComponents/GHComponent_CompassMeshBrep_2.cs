@@ -186,8 +186,8 @@ namespace Gridshell.GHComponents
             //Wrap_ Cache
             if (wrap1 != wrap1_cache || wrap2 != wrap2_cache)
             {
-                // A change in either wrap value skips the grid computation. The polylines are
-                // rebuilt from the previous T and origin with the new wraps.
+                // A change in either wrap value skips the grid computation, once a grid exists.
+                // The polylines are rebuilt from the previous T and origin with the new wraps.
                 flag_recompute = false;
 
                 wrap1_cache = wrap1;
@@ -200,7 +200,7 @@ namespace Gridshell.GHComponents
             }
 
             //Recompute flag
-            if (flag_recompute && DA.GetData(0, ref dx1) &
+            if ((flag_recompute || T == null) && DA.GetData(0, ref dx1) &
                 DA.GetData(1, ref dx2) &
                 DA.GetData(2, ref dx3) &
                 DA.GetData(3, ref dx4))

@@ -198,13 +198,14 @@ namespace Gridshell.GHComponents
 
 
             // Any toggle of the reset input, true to false or false to true, restarts the run from
-            // scratch. Only this branch re-reads the other inputs, so later input changes are
-            // ignored until the next toggle.
-            if(loop_reset != loop_resettoogle)
+            // scratch, and so does the first solve of a component that has no solver yet. Only
+            // this branch re-reads the other inputs, so later input changes are ignored until the
+            // next toggle. A reset whose inputs fail to read stops the current run and is tried
+            // again on the next solve.
+            if(loop_reset != loop_resettoogle || solver == null)
             {
                 iteration_current = 1;
-                loop_resettoogle = loop_reset;
-                flag = LoopFlag.running;
+                flag = LoopFlag.ended;
 
                 ghparam_mesh = null;
                 ghparam_loadcase = null;
@@ -227,6 +228,13 @@ namespace Gridshell.GHComponents
                 if (!DA.GetData(7, ref T_rate)) { return; }
                 if (!DA.GetData(8, ref iteration_max)) { return; }
                 if (!DA.GetData(9, ref iteration_groupby)) { return; }
+                if (iteration_groupby < 1)
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "N_refresh must be at least 1");
+                    return;
+                }
+                loop_resettoogle = loop_reset;
+                flag = LoopFlag.running;
 
 
                 Init();
@@ -255,10 +263,9 @@ namespace Gridshell.GHComponents
                         break;
                     }
 
-                    // Exact equality check: the loop starts at iteration 1 and steps by one. An
-                    // iteration_max of 1 or less is never matched, and the run then continues
-                    // until convergence or Escape.
-                    if (iteration_current == iteration_max)
+                    // The loop starts at iteration 1 and steps by one, so an iteration_max of 1 or
+                    // less ends the run at its first continuing iteration.
+                    if (iteration_current >= iteration_max)
                     {
                         ghDocument.SolutionEnd -= documentSolutionEnd;
                         flag = LoopFlag.ended;
@@ -272,8 +279,8 @@ namespace Gridshell.GHComponents
                         break;
                     }
 
-                    // An iteration_groupby of 0 throws a divide-by-zero here. Values of 1 or more
-                    // refresh the polylines and yield back to Grasshopper every N iterations.
+                    // iteration_groupby, at least 1, refreshes the polylines and yields back to
+                    // Grasshopper every N iterations.
                     if (iteration_current % iteration_groupby == 0)
                     {
                         OnRefresh();
@@ -281,13 +288,14 @@ namespace Gridshell.GHComponents
                     }
 
                 }
+                // A run that ended between two refreshes shows its last state.
+                if (flag != LoopFlag.running) { OnRefresh(); }
             }
 
 
             AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, flag.ToString());
 
-            // Outputs are read from the solver on every pass. A first pass that returned early
-            // from input reading leaves the solver null when no earlier run set it.
+            // Outputs are read from the solver on every pass that gets here, so it exists.
             DA.SetDataList(0, solver.Info());
             DA.SetDataTree(1, solver.GHTree_Xi());
             DA.SetDataTree(2, solver.GHTree_Xt());

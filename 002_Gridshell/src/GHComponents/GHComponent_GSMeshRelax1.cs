@@ -371,7 +371,7 @@ namespace Gridshell.GHComponents
 
         /// <summary>
         /// Builds one beam element per lath, with the H laths numbered 0..nH-1 and then the V laths
-        /// numbered nH..nH+nV-1. Both ends of each lath get a spherical (pinned) constraint, and
+        /// numbered nH..nH+nV-1. Both ends of each lath sit on bearing springs (kx, ky, kz), and
         /// coincident H/V nodes get an excentric joint. STR and CL receive tab-separated text rows
         /// describing the nodes and the end supports.
         /// </summary>
@@ -454,10 +454,10 @@ namespace Gridshell.GHComponents
                     dt);
 
                 // Fixation constraints
-                constraints.Add(DRKinematicConstraint.CreateSphericalConstraint(j, 0));
-                // Only the first and last nodes are held, and they are held in position but not in
-                // rotation.
-                constraints.Add(DRKinematicConstraint.CreateSphericalConstraint(j, Nn - 1));
+                constraints.Add(DRMechanicalConstraint.CreateSpringConstraint(j, 0, xyz[0], kx, ky, kz));
+                // Only the first and last nodes are held, on the bearing springs kx, ky and kz, in
+                // position but not in rotation.
+                constraints.Add(DRMechanicalConstraint.CreateSpringConstraint(j, Nn - 1, xyz[Nn - 1], kx, ky, kz));
 
                 // Export to excel
                 for (int i = 0; i < Nn; i++)
@@ -540,8 +540,8 @@ namespace Gridshell.GHComponents
                     dt);
 
                 // Fixation constraints
-                constraints.Add(DRKinematicConstraint.CreateSphericalConstraint(nH + j, 0));
-                constraints.Add(DRKinematicConstraint.CreateSphericalConstraint(nH + j, Nn - 1));
+                constraints.Add(DRMechanicalConstraint.CreateSpringConstraint(nH + j, 0, xyz[0], kx, ky, kz));
+                constraints.Add(DRMechanicalConstraint.CreateSpringConstraint(nH + j, Nn - 1, xyz[Nn - 1], kx, ky, kz));
 
                 // Export to excel
                 for (int i = 0; i < Nn; i++)

@@ -219,13 +219,14 @@ namespace Gridshell.GHComponents
             // outputs are set.
             if (!DA.GetData(7, ref loop_reset))
                 return;
-            // Reset branch: rebuild the model and do one iteration, then hook SolutionEnd so that
-            // the loop continues in later solutions.
-            if (loop_reset != loop_resettoogle)
+            // Reset branch, also taken by a component that has no solver yet: rebuild the model
+            // and do one iteration, then hook SolutionEnd so that the loop continues in later
+            // solutions. A reset whose inputs fail to read stops the current run and is tried
+            // again on the next solve.
+            if (loop_reset != loop_resettoogle || solver == null)
             {
                 iteration_current = 1;
-                loop_resettoogle = loop_reset;
-                flag = LoopFlag.running;
+                flag = LoopFlag.ended;
                 if (!DA.GetData(0, ref ghparam_mesh))
                     return;
                 if (!DA.GetData(1, ref ghparam_loadcase))
@@ -240,6 +241,13 @@ namespace Gridshell.GHComponents
                     return;
                 if (!DA.GetData(6, ref iteration_groupby))
                     return;
+                if (iteration_groupby < 1)
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "N_refresh must be at least 1");
+                    return;
+                }
+                loop_resettoogle = loop_reset;
+                flag = LoopFlag.running;
                 Init();
                 // The subscription is made before Run so that the re-run is scheduled even when
                 // this first iteration already converges; the next solve then takes the running
@@ -259,9 +267,9 @@ namespace Gridshell.GHComponents
                         ghDocument.SolutionEnd -= documentSolutionEnd;
                         break;
                     }
-                    // Equality test: the count is incremented before each Run, so the last run is
-                    // iteration iteration_max.
-                    if (iteration_current == iteration_max)
+                    // The count is incremented before each Run, so the last run is iteration
+                    // iteration_max, or the first continuing one when iteration_max is 1 or less.
+                    if (iteration_current >= iteration_max)
                     {
                         ghDocument.SolutionEnd -= documentSolutionEnd;
                         flag = LoopFlag.ended;
@@ -276,7 +284,7 @@ namespace Gridshell.GHComponents
                         break;
                     }
                     // A refresh ends the batch but leaves the SolutionEnd handler attached, so the
-                    // timer starts the next batch. iteration_groupby of 0 would throw here.
+                    // timer starts the next batch. iteration_groupby is at least 1.
                     // Example: N_refresh = 10 refreshes at iterations 10, 20, 30.
                     if (iteration_current % iteration_groupby == 0)
                     {
@@ -284,9 +292,12 @@ namespace Gridshell.GHComponents
                         break;
                     }
                 }
+                // A run that ended between two refresh points shows its last state.
+                if (flag != LoopFlag.running)
+                    OnRefresh();
             }
-            // Outputs are written on every solve, including ended and aborted states. solver is
-            // null until the first reset, so a solve before any reset toggle fails here.
+            // Outputs are written on every solve that gets here, including ended and aborted
+            // states; the solver exists by then.
             AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, flag.ToString());
             DA.SetDataList(0, solver.Info());
             DA.SetDataTree(1, solver.GHTree_Xi());

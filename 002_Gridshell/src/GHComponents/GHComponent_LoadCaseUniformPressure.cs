@@ -41,8 +41,8 @@ namespace Gridshell.GHComponents
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {   
             pManager.AddIntegerParameter("Number", "num", "LoadCase number", GH_ParamAccess.item, 1);
-            pManager.AddTextParameter("Title", "title", "LoadCase title", GH_ParamAccess.item, "Nodal Uniform");
-            pManager.AddTextParameter("Description", "description", "LoadCase description", GH_ParamAccess.item, "Uniform nodal loading of the gridshell.");
+            pManager.AddTextParameter("Title", "title", "LoadCase title", GH_ParamAccess.item, "Uniform Pressure");
+            pManager.AddTextParameter("Description", "description", "LoadCase description", GH_ParamAccess.item, "Uniform pressure loading of the gridshell.");
             // The pressure is a scalar; its direction comes from inside LC_Pressure.
             pManager.AddNumberParameter("Pressure Load", "p", "Pressure load to apply on each node", GH_ParamAccess.item, 1.0);
             pManager.AddParameter(new GHParam_GSMesh(), "GSMesh", "GSMesh", "input gsmesh", GH_ParamAccess.item);

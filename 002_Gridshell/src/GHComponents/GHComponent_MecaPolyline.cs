@@ -69,28 +69,27 @@ namespace Gridshell.GHComponents
 
             // A single '&' reads both curves before testing; nothing is output unless both reads
             // succeed.
-            if (DA.GetData<Curve>(0, ref pt) &
-                DA.GetData<Curve>(1, ref p0))
+            if (DA.GetData<Curve>(0, ref p0) &
+                DA.GetData<Curve>(1, ref pt))
             {
                 // get polyline from curve
                 Polyline polyline0;
-                // The return value of TryGetPolyline is not checked, so the curves are expected to
-                // already be polylines.
-                p0.TryGetPolyline(out polyline0);
+                // Both curves must be polylines.
+                if (!p0.TryGetPolyline(out polyline0)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "P0 is not a polyline"); return; }
 
                 Polyline polylinet;
-                pt.TryGetPolyline(out polylinet);
+                if (!pt.TryGetPolyline(out polylinet)) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Pt is not a polyline"); return; }
 
                 // do curvature analysis
                 double[] cstrain;
                 double[] curv;
                 // The arrays are produced by RHFunctions.Deformation and are output exactly as
                 // returned.
-                RHFunctions.Deformation(polylinet,polyline0,out cstrain,out curv);
+                RHFunctions.Deformation(polyline0,polylinet,out cstrain,out curv);
 
                 DA.SetDataList(0, cstrain);
                 DA.SetDataList(1, curv);
-                // Segments come from polyline0 so they line up with the element results.
+                // Segments come from the initial polyline0 so they line up with the element results.
                 DA.SetDataList(2, polyline0.GetSegments());
             }
         }

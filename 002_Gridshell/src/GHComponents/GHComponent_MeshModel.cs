@@ -184,6 +184,7 @@ namespace Gridshell.GHComponents
             DA.SetDataList(4, PL_Xc[0]);
             DA.SetDataList(5, PL_Xc[1]);
             DA.SetDataList(6, PL_Xc[2]);
+            DA.SetDataList(7, PL_Xc[3]);
             #endregion
 
             #region test partie 1
@@ -203,7 +204,7 @@ namespace Gridshell.GHComponents
             GSFacet fck;
 
             // The & evaluates both GetData calls. Facets and loads are computed only when both
-            // breps are present; otherwise outputs 7–12 stay unset while the export below still
+            // breps are present; otherwise outputs 8–12 stay unset while the export below still
             // runs.
             if (DA.GetData(9, ref domain) & DA.GetData(10, ref loadDomain))
             {
@@ -241,6 +242,7 @@ namespace Gridshell.GHComponents
                                 PL_NRM.Add(masterNode.Facet.Normal);
                                 PL_PT.Add(masterNode.Point);
                                 PL_fckLoad.Add(lc_1.nodeLoads[i, j].Value.Length);
+                                totalLoad += lc_1.nodeLoads[i, j].Value.Length;
                             }
                             else
                             {
@@ -252,7 +254,6 @@ namespace Gridshell.GHComponents
                 Rhino.RhinoApp.WriteLine("Total : " + totalLoad);
 
                 DA.SetDataList(8, PL_fck);
-                DA.SetDataList(7, PL_test);
                 DA.SetDataList(9, PL_NRM);
                 DA.SetDataList(10, PL_PT);
                 DA.SetDataList(11, PL_fckLoad);

@@ -73,8 +73,8 @@ namespace Gridshell.GHData
         }
 
         /// <summary>
-        /// Turns the mesh into one GH_Brep per facet from GetFacets; any other target type returns
-        /// false.
+        /// Turns the mesh into a list of GH_Brep, one per facet from GetFacets, for a target type
+        /// that can hold that list; any other target type returns false.
         /// </summary>
         public override bool CastTo<Q>(ref Q target)
         {
@@ -86,16 +86,16 @@ namespace Gridshell.GHData
             bool u = typeof(Q).IsAssignableFrom(typeof(GH_Brep));
             RhinoApp.WriteLine(u.ToString());
             RhinoApp.WriteLine(typeof(Q).IsAssignableFrom(typeof(List<GH_Brep>)).ToString());
-            // Passes for GH_Brep and for base types of GH_Brep such as object or IGH_Goo.
-            if (typeof(Q).IsAssignableFrom(typeof(GH_Brep)))
+            // Passes only for the types that can hold the whole list, such as object; a single
+            // GH_Brep cannot hold every facet.
+            if (typeof(Q).IsAssignableFrom(typeof(List<GH_Brep>)))
             {
                 List<GH_Brep> segmentlist = new List<GH_Brep>();
                 foreach (Brep segment in Value.GetFacets())
                 {
                     segmentlist.Add(new GH_Brep(segment));
                 }
-                // Boxing through object lets the list be cast to the generic Q; a Q that
-                // List<GH_Brep> cannot be assigned to throws here.
+                // Boxing through object lets the list be cast to the generic Q.
                 object mylist = segmentlist;
                 target = (Q)mylist;
                 return true;

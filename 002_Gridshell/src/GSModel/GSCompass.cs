@@ -161,8 +161,14 @@ namespace Gridshell.GSModel
 
             compass = new Sphere(dx_crv.PointAtStart, w);
             curve_crvs = Rhino.Geometry.Intersect.Intersection.CurveSurface(dx_crv, compass.ToNurbsSurface(), _tolerance_intersection, _tolerance_overlap);
-            // The first step takes the first hit with no check. A curve shorter than w gives no
-            // hit, and this index then fails.
+            // The first step takes the first hit. A curve shorter than w gives no hit, and then
+            // keeps only its start point.
+            if (curve_crvs == null || curve_crvs.Count == 0)
+            {
+                res = 0;
+                ts = stopWatch.Elapsed;
+                return dx_pts;
+            }
             dx_pts.Add(curve_crvs[0].PointA);
             i++;
 

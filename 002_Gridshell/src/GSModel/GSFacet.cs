@@ -228,7 +228,10 @@ namespace Gridshell.GSModel
                 srf_subfacet = GetSubFacetSrf(subfacet_pts[i], tolerance);
                 srf_subfacets[i] = srf_subfacet;
             }
-            srf = Brep.JoinBreps(srf_subfacets, tolerance)[0];
+            // Quarters without points have no surface and are left out; with none left the facet
+            // has no surface.
+            Brep[] joined = Brep.JoinBreps(srf_subfacets.Where(b => b != null), tolerance);
+            srf = joined != null && joined.Length > 0 ? joined[0] : null;
 
             return srf;
         }

@@ -951,9 +951,10 @@ namespace Gridshell.GSModel
             // starter points are along last line
             for (int ind = cDim - 1; ind >= 0; ind--)
             {
-                // offset picks which residue class of start positions is kept. An offset of rf or
-                // more never matches, which gives an empty list.
-                if (Math.Abs((ind - cDim / 2) % rf) == offset)
+                // offset picks which residue class of start positions is kept, on both sides of
+                // the middle alike. An offset of rf or more never matches, which gives an empty
+                // list.
+                if (((ind - cDim / 2) % rf + rf) % rf == offset)
                 {
                     l = lDim - 1;
                     c = ind;
@@ -989,7 +990,7 @@ namespace Gridshell.GSModel
             {
                 // Row starts are counted from the middle row while column starts are counted from
                 // the middle column, so each loop applies its own phase.
-                if (Math.Abs((ind - lDim / 2) % rf) == offset)
+                if (((ind - lDim / 2) % rf + rf) % rf == offset)
                 {
                     l = ind;
                     c = 0;
@@ -1037,7 +1038,7 @@ namespace Gridshell.GSModel
 
             for (int ind = lDim - 1; ind >= 0; ind--)
             {
-                if (Math.Abs((ind - lDim / 2) % rf) == offset)
+                if (((ind - lDim / 2) % rf + rf) % rf == offset)
                 {
                     l = ind;
                     c = 0;
@@ -1071,7 +1072,7 @@ namespace Gridshell.GSModel
 
             for (int ind = 1; ind < cDim; ind++)
             {
-                if (Math.Abs((ind - cDim / 2) % rf) == offset)
+                if (((ind - cDim / 2) % rf + rf) % rf == offset)
                 {
                     l = 0;
                     c = ind;

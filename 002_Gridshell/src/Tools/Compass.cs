@@ -201,12 +201,19 @@ namespace Gridshell.Tools
             // Initialisation.
             sp = new Sphere(dx_crv.PointAtStart, w);
             // A sphere of radius w around the start cuts the arm at the first step point, one
-            // chord of length w further on. Only the first hit is used here.
+            // chord of length w further on. Only the first hit is used here; an arm shorter than
+            // w is not cut, and keeps only its start point.
             isCS = Intersection.CurveSurface(
                 dx_crv,
                 sp.ToNurbsSurface(),
                 intersection_tolerance,
                 overlap_tolerance);
+            if (isCS == null || isCS.Count == 0)
+            {
+                res = 0;
+                ts = sw.Elapsed;
+                return Mx;
+            }
             Mx.Add(isCS[0].PointA);
             current_size++;
 
@@ -463,9 +470,14 @@ namespace Gridshell.Tools
 
             // Initialisation.
             int res = -1;
-            // The status from PrepareDirectrix is kept in res only and is not checked before the
-            // arms are used.
+            // Curves that do not cross exactly once give no arms: the status from
+            // PrepareDirectrix goes to res_tab[0] and no grid is returned.
             Curve[] Mx = PrepareDirectrix(D1, D2, ref isPt, ref tg, ref res);
+            if (res != 0)
+            {
+                res_tab[0] = res;
+                return null;
+            }
 
             List<Point3d>[] meshDxTable = new List<Point3d>[4];
 
@@ -644,9 +656,14 @@ namespace Gridshell.Tools
                     new WaitCallback(MeshQuadrant_Parallel),
                     jobsTable[i]);
             }
-            // Blocks until all four tasks have signalled. In this path res_tab and ts_tab slots 4
-            // to 7 stay zero.
-            WaitHandle.WaitAll(resetEvents);
+            // Blocks until all four tasks have signalled, one handle at a time (a wait on several
+            // at once is refused on an STA thread), and releases each. In this path res_tab and
+            // ts_tab slots 4 to 7 stay zero.
+            foreach (ManualResetEvent resetEvent in resetEvents)
+            {
+                resetEvent.WaitOne();
+                resetEvent.Close();
+            }
 
             Point3d?[,] QGlobal = MergeQuadrants(Mesh1.Q, Mesh2.Q, Mesh3.Q, Mesh4.Q, rf);
 

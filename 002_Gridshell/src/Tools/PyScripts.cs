@@ -40,10 +40,16 @@ namespace Gridshell.Tools
             CurveIntersections cis = Intersection.CurveSurface(dx_curve, sph_w.ToNurbsSurface(), intersection_tolerance, overlap_tolerance);
             // A sphere at the start point should cut the curve only once, ahead. The second point
             // is added only if that single cut is a point and not an overlap.
-            if (cis.Count == 1 && cis[0].IsPoint)
+            if (cis != null && cis.Count == 1 && cis[0].IsPoint)
             {
                 dx_points.Add(cis[0].PointA);
                 ptIndex++;
+            }
+            else
+            {
+                // No single cut ahead (a closed curve, an overlap, a curve shorter than w): the
+                // curve cannot be walked, and only its start point is returned.
+                return dx_points;
             }
 
             // ptIndex always equals dx_points.Count, so ptIndex - 2 is the point before the sphere
@@ -104,7 +110,8 @@ namespace Gridshell.Tools
                 {
                     // A row stops where the row below stopped, so the filled part of each row is
                     // never longer than the row below. The rest stays null.
-                    if (!q[i, j].HasValue) { break; }
+                    // It also stops where the node to the left was not found.
+                    if (!q[i, j].HasValue || !q[i + 1, j - 1].HasValue) { break; }
                     Sphere sph_x = new Sphere((Point3d)q[i + 1, j - 1], w);
                     Sphere sph_z = new Sphere((Point3d)q[i, j], w);
 

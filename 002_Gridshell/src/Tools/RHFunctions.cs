@@ -558,7 +558,7 @@ namespace Gridshell.Tools
                 double angle;
                 Vector3d vct;
                 Vector3d crv;
-                Dictionary<double, Point3d> dict = new Dictionary<double, Point3d>();
+                List<KeyValuePair<double, Point3d>> dict = new List<KeyValuePair<double, Point3d>>();
 
                 Vector3d v1 = new Vector3d(points[0] - refpoint);
                 v1.Unitize();
@@ -584,9 +584,9 @@ namespace Gridshell.Tools
                     {
                         angle = -1 * Vector3d.VectorAngle(v1, vct);
                     }
-                    // Dictionary.Add throws on a repeated key, so two points at the same signed
-                    // angle from refpoint, such as duplicates, make this method throw.
-                    dict.Add(angle, pt);
+                    // Two points at the same signed angle from refpoint, such as duplicates, are
+                    // both kept, in their input order.
+                    dict.Add(new KeyValuePair<double, Point3d>(angle, pt));
                 }
                 IEnumerable<Point3d> output = from entry in dict orderby entry.Key select entry.Value;
                 return output.ToList();
@@ -609,7 +609,7 @@ namespace Gridshell.Tools
                 double angle;
                 Vector3d vct;
                 Vector3d crv;
-                Dictionary<double, Point3d> dict = new Dictionary<double, Point3d>();
+                List<KeyValuePair<double, Point3d>> dict = new List<KeyValuePair<double, Point3d>>();
 
                 Vector3d v1 = new Vector3d(points[0] - refpoint);
                 v1.Unitize(); zref.Unitize();
@@ -632,7 +632,7 @@ namespace Gridshell.Tools
                     {
                         angle = -1 * Vector3d.VectorAngle(v1, vct);
                     }
-                    dict.Add(angle, pt);
+                    dict.Add(new KeyValuePair<double, Point3d>(angle, pt));
                 }
                 IEnumerable<Point3d> output = from entry in dict orderby entry.Key select entry.Value;
                 return output.ToList();
@@ -654,7 +654,7 @@ namespace Gridshell.Tools
                 double angle;
                 Vector3d vct;
                 Vector3d crv;
-                Dictionary<double, Point3d> dict = new Dictionary<double, Point3d>();
+                List<KeyValuePair<double, Point3d>> dict = new List<KeyValuePair<double, Point3d>>();
 
                 // The centroid serves as pivot, so the angles are measured around the contour's
                 // mean point.
@@ -677,7 +677,7 @@ namespace Gridshell.Tools
                     {
                         angle = -1 * Vector3d.VectorAngle(v1, vct);
                     }
-                    dict.Add(angle, pt);
+                    dict.Add(new KeyValuePair<double, Point3d>(angle, pt));
                 }
                 IEnumerable<Point3d> output = from entry in dict orderby entry.Key select entry.Value;
                 return output.ToList();

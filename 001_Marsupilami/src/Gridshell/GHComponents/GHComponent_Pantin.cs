@@ -133,11 +133,12 @@ namespace Gridshell.GHComponents
 
             // Only here are the geometry inputs read again; during a running loop, input changes
             // other than reset are ignored until the next toggle.
-            if (loop_reset != loop_resettoogle)
+            // A component that has no solver yet starts one whatever the reset value. A reset whose
+            // inputs fail to read stops the current run and is tried again on the next solve.
+            if (loop_reset != loop_resettoogle || solver == null)
             {
                 iteration_current = 1;
-                loop_resettoogle = loop_reset;
-                flag = LoopFlag.running;
+                flag = LoopFlag.ended;
 
                 // inputs
                 if (!DA.GetData(0, ref pt_1)) return;
@@ -150,6 +151,13 @@ namespace Gridshell.GHComponents
 
                 if (!DA.GetData(6, ref iteration_max)) return;
                 if (! DA.GetData(7, ref iteration_groupby)) return;
+                if (iteration_groupby < 1)
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "N_refresh must be at least 1");
+                    return;
+                }
+                loop_resettoogle = loop_reset;
+                flag = LoopFlag.running;
 
 
                 Init();
@@ -177,10 +185,9 @@ namespace Gridshell.GHComponents
                         break;
                     }
 
-                    // Equality test: with iteration_current starting at 1 and only incremented
-                    // here, an N_max of 1 or less is never matched and only convergence or ESC
-                    // ends the run.
-                    if (iteration_current == iteration_max)
+                    // iteration_current starts at 1 and is only incremented here, so an N_max of
+                    // 1 or less ends the run at its first continuing iteration.
+                    if (iteration_current >= iteration_max)
                     {
                         // Stop the loop when number of iterations is reached.
                         ghDocument.SolutionEnd -= new GH_Document.SolutionEndEventHandler(documentSolutionEnd);
@@ -196,7 +203,7 @@ namespace Gridshell.GHComponents
                     }
                     // Leaves the loop every N_refresh iterations so outputs refresh and the canvas
                     // stays responsive; e.g. N_refresh = 50 gives a refresh at iterations 50, 100,
-                    // 150. An N_refresh of zero throws a division by zero here.
+                    // 150. N_refresh is at least 1, checked at reset.
                     if (iteration_current % iteration_groupby == 0)
                     {
                         OnRefresh();

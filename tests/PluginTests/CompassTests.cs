@@ -133,7 +133,7 @@ namespace PluginTests
         }
 
         [Fact]
-        public void MeshDirectrix_AnArmShorterThanWKeepsOnlyItsStart()
+        public void MeshDirectrix_AnArmThatCantBeWalkedKeepsOnlyItsStart()
         {
             Curve arm = Pl(0, 0, 0, 0.5, 0, 0);
             int res = -1;
@@ -142,7 +142,8 @@ namespace PluginTests
             g.IntersectionTolerance = 0.001;
             Assert.Equal(new[] { Point3d.Origin }, new Compass(0.001, 0).MeshDirectrix(Hypar(0, 5), arm, 1, ref res, ref ts));
             Assert.Equal(new[] { Point3d.Origin }, g.MeshDirectrix(Hypar(0, 5), arm, 1, ref res, ref ts));
-            Assert.Equal(new[] { Point3d.Origin }, PyScripts.MeshDirectrix(arm, 1, 0.001, 0));
+            // A closed curve is cut twice around its start: it can't be walked either.
+            Assert.Equal(new[] { Point3d.Origin }, PyScripts.MeshDirectrix(Pl(0, 0, 0, 2, 0, 0, 2, 2, 0, 0, 2, 0, 0, 0, 0), 1, 0.001, 0));
             // The grid is meshed from the other three arms.
             Curve[] arms = Arms(1, 0, 0, 1);
             arms[0] = arm;

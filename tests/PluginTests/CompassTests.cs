@@ -322,6 +322,13 @@ namespace PluginTests
             var lifted = nodes.Select(p => { var n = new Vector3d(-0.15 * p.Y, -0.15 * p.X, 1); n.Unitize(); return p + 0.3 * n; }).ToList();
             List<Point3d> snapped = PyScripts.ClosestPoints(srf, lifted);
             for (int i = 0; i < nodes.Count; i++) Near(nodes[i], snapped[i]);
+
+            // A Brep that cuts the compass circle of cell (1, 1) only near the node (0, 0) leaves a
+            // gap there, and the gap ends the row.
+            Brep cut = Brep.CreateFromCornerPoints(new Point3d(0.6, -0.4, -1), new Point3d(-0.4, 0.6, -1), new Point3d(-0.4, 0.6, 1), new Point3d(0.6, -0.4, 1), 0.001);
+            q = PyScripts.MeshQuadrant(cut, new List<Point3d> { Point3d.Origin, new Point3d(1, 0, 0), new Point3d(2, 0, 0) }, new List<Point3d> { Point3d.Origin, new Point3d(0, 1, 0) }, 1, 0.001);
+            Assert.Null(q[1, 1]);
+            Assert.Null(q[1, 2]);
         }
     }
 }

@@ -199,7 +199,6 @@ namespace Gridshell.GHComponents
             List<double> PL_fckLoad = new List<double>();
             this.AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, "T : "+ DimH + "x"+DimV);
 
-            List<Polyline> PL_test = new List<Polyline>();
             double totalLoad = 0;
             GSFacet fck;
 

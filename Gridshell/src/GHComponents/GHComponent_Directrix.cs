@@ -75,7 +75,7 @@ namespace Gridshell.GHComponents
       if (!DA.GetData(3, ref overlap_tolerance))return;
 
       Compass cp = new Compass(intersection_tolerance, overlap_tolerance);
-      Curve[] array = new Curve[4];
+      Curve[] directrices = new Curve[4];
       Point3d pt = new Point3d();
       Vector3d[] tgs = new Vector3d[4];
       int flag = -1;
@@ -83,7 +83,7 @@ namespace Gridshell.GHComponents
       // The value of flag tells the outcome. -1 is an execution error, 1 means the curves do not
       // intersect, and 2 means they meet in more than one point; all three stop before any output.
       // 3 reports an overlap but still outputs. Any other value outputs with no message.
-      array = cp.PrepareDirectrix(D1,D2,ref pt, ref tgs, ref flag);
+      directrices = cp.PrepareDirectrix(D1,D2,ref pt, ref tgs, ref flag);
       switch(flag){
         case -1:
         {AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "ERROR de l'exécution du composant");return;}
@@ -97,11 +97,11 @@ namespace Gridshell.GHComponents
 
 
       
-      DA.SetData(0, array[0]);
-      DA.SetData(1, array[1]);
-      DA.SetData(2, array[2]);
-      DA.SetData(3, array[3]);
-      // pt and tgs come only from PrepareDirectrix through ref. tgs[i] is the tangent of array[i]
+      DA.SetData(0, directrices[0]);
+      DA.SetData(1, directrices[1]);
+      DA.SetData(2, directrices[2]);
+      DA.SetData(3, directrices[3]);
+      // pt and tgs come only from PrepareDirectrix through ref. tgs[i] is the tangent of directrices[i]
       // at its start point.
       DA.SetData(4, pt);
       DA.SetData(5, tgs[0]);

@@ -90,11 +90,11 @@ namespace Gridshell.GHComponents
             {
                 // GetXc returns one list per family, indexed 0–3 as H, V, D1, D2, which matches
                 // the output order.
-                List<List<Polyline>> PLx0 = ghMesh.Value.GetXc();
-                DA.SetDataList(0, PLx0[0]);// Polylines PLx0
-                DA.SetDataList(1, PLx0[1]);// Polylines PLx0
-                DA.SetDataList(2, PLx0[2]);// Polylines PLx0
-                DA.SetDataList(3, PLx0[3]);// Polylines PLx0
+                List<List<Polyline>> PL_Xc = ghMesh.Value.GetXc();
+                DA.SetDataList(0, PL_Xc[0]);// Polylines PL_Xc
+                DA.SetDataList(1, PL_Xc[1]);// Polylines PL_Xc
+                DA.SetDataList(2, PL_Xc[2]);// Polylines PL_Xc
+                DA.SetDataList(3, PL_Xc[3]);// Polylines PL_Xc
             }
         }
     }

@@ -65,7 +65,7 @@ namespace Gridshell.GHComponents
             pManager.AddCurveParameter("Polylines D1", "D1", "D1 polylines of GSMesh", GH_ParamAccess.list);
             pManager.AddCurveParameter("Polylines D2", "D2", "D2 polylines of GSMesh", GH_ParamAccess.list);
             pManager.AddNumberParameter("w", "w", "Mesh size", GH_ParamAccess.item);
-            // All inputs are required. GetData overwrites the 0.001 default scalar, so that value
+            // All inputs are required. GetData overwrites the 0.001 default w, so that value
             // is never used when the mesh is built.
             pManager[0].Optional = false;
             pManager[1].Optional = false;
@@ -90,7 +90,7 @@ namespace Gridshell.GHComponents
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             //Constants
-            double scalar = 0.001;
+            double w = 0.001;
             //Variables
             List<Curve> polylines_H = new List<Curve>();
             List<Curve> polylines_V = new List<Curve>();
@@ -98,7 +98,7 @@ namespace Gridshell.GHComponents
             List<Curve> polylines_D2 = new List<Curve>();
 
             //Get data
-            if (!DA.GetData(4, ref scalar)) { return; }
+            if (!DA.GetData(4, ref w)) { return; }
             // The non-short-circuit & reads every list, but the solve stops unless all four were
             // read.
             if (!(DA.GetDataList(0, polylines_H) & DA.GetDataList(1, polylines_V) & DA.GetDataList(2, polylines_D1) & DA.GetDataList(3, polylines_D2)))
@@ -129,7 +129,7 @@ namespace Gridshell.GHComponents
             }
 
             //Constructor
-            GSMesh mesh = new GSMesh(pLLH, pLLV, pLLD1, pLLD2, scalar);
+            GSMesh mesh = new GSMesh(pLLH, pLLV, pLLD1, pLLD2, w);
             // The mesh is wrapped in GHType_GSMesh so it can flow through GHParam_GSMesh
             // connections.
             DA.SetData(0, new GHType_GSMesh(mesh));

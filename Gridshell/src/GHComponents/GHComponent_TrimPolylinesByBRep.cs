@@ -126,10 +126,10 @@ namespace Gridshell.GHComponents
             // obtained.
             if (DA.GetDataList(0, curves) & DA.GetData(1, ref cuttingSrf)) 
             {
-                List<Polyline> curves_1 = RHFunctions.TrimPolylineCurvesByBrep(curves, cuttingSrf, output, includeNonSecantCrv, intersection_tolerance);
+                List<Polyline> trimmedPolylines = RHFunctions.TrimPolylineCurvesByBrep(curves, cuttingSrf, output, includeNonSecantCrv, intersection_tolerance);
                 this.AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, "Curves : "+ curves.Count);
-                this.AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, "Results : "+ curves_1.Count);
-                DA.SetDataList(0, curves_1);
+                this.AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, "Results : "+ trimmedPolylines.Count);
+                DA.SetDataList(0, trimmedPolylines);
             }
         }
 

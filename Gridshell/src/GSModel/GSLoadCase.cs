@@ -122,13 +122,13 @@ namespace Gridshell.GSModel
             // load map.
             nodeLoads = new Vector3d?[totalRow, totalColumn];
 
-            for (int massNr = 0; massNr < totalRow; massNr++)
+            for (int rowIndex = 0; rowIndex < totalRow; rowIndex++)
             {
-                for (int massTg = 0; massTg < totalColumn; massTg++)
+                for (int colIndex = 0; colIndex < totalColumn; colIndex++)
                 {
-                    if (T[massNr, massTg] != null)
+                    if (T[rowIndex, colIndex] != null)
                     {
-                        nodeLoads[massNr, massTg] = new Vector3d(this.uniformLoad);
+                        nodeLoads[rowIndex, colIndex] = new Vector3d(this.uniformLoad);
                     }
                 }
             }
@@ -150,18 +150,18 @@ namespace Gridshell.GSModel
             Vector3d normalFacet;
             double area;
 
-            for (int massNr = 0; massNr < totalRow; massNr++)
+            for (int rowIndex = 0; rowIndex < totalRow; rowIndex++)
             {
-                for (int massTg = 0; massTg < totalColumn; massTg++)
+                for (int colIndex = 0; colIndex < totalColumn; colIndex++)
                 {
-                    if (T[massNr, massTg] != null)
+                    if (T[rowIndex, colIndex] != null)
                     {
-                        area = T[massNr, massTg].Facet.Area;
-                        normalFacet = T[massNr, massTg].Facet.Normal;
+                        area = T[rowIndex, colIndex].Facet.Area;
+                        normalFacet = T[rowIndex, colIndex].Facet.Normal;
                         // The sign makes a positive p push against the facet normal. For example,
                         // area 2, p 0.5 and normal (0,0,1) give a load of (0,0,-1).
                         pressure = -area * p * normalFacet;
-                        nodeLoads[massNr, massTg] = new Vector3d(pressure);
+                        nodeLoads[rowIndex, colIndex] = new Vector3d(pressure);
                     }
                 }
             }
@@ -188,20 +188,20 @@ namespace Gridshell.GSModel
             Vector3d normalFacet;
             double area;
 
-            for (int massNr = 0; massNr < totalRow; massNr++)
+            for (int rowIndex = 0; rowIndex < totalRow; rowIndex++)
             {
-                for (int massTg = 0; massTg < totalColumn; massTg++)
+                for (int colIndex = 0; colIndex < totalColumn; colIndex++)
                 {
-                    if (T[massNr, massTg] != null)
+                    if (T[rowIndex, colIndex] != null)
                     {
-                        area = T[massNr, massTg].Facet.Area;
-                        normalFacet = T[massNr, massTg].Facet.Normal;
+                        area = T[rowIndex, colIndex].Facet.Area;
+                        normalFacet = T[rowIndex, colIndex].Facet.Normal;
                         // The load is scaled by the facet area projected onto the plane normal to
                         // the load direction. Abs makes facets facing either way carry the same
                         // load. With area 2, normal (0,0,1), load (0,0,-3) and unit direction
                         // (0,0,-1), the dot product is -1, giving |2·-1|·(0,0,-3) = (0,0,-6).
                         load = Math.Abs(area * Vector3d.Multiply(normalFacet, uload)) * uniformLoad;
-                        nodeLoads[massNr, massTg] = new Vector3d(load);
+                        nodeLoads[rowIndex, colIndex] = new Vector3d(load);
                     }
                 }
             }
@@ -284,16 +284,16 @@ namespace Gridshell.GSModel
             Vector3d normalFacet;
             double area;
 
-            for (int massNr = 0; massNr < totalRow; massNr++)
+            for (int rowIndex = 0; rowIndex < totalRow; rowIndex++)
             {
-                for (int massTg = 0; massTg < totalColumn; massTg++)
+                for (int colIndex = 0; colIndex < totalColumn; colIndex++)
                 {
-                    if (T[massNr, massTg] != null)
+                    if (T[rowIndex, colIndex] != null)
                     {
-                        area = T[massNr, massTg].Facet.Area;
-                        normalFacet = T[massNr, massTg].Facet.Normal;
+                        area = T[rowIndex, colIndex].Facet.Area;
+                        normalFacet = T[rowIndex, colIndex].Facet.Normal;
                         load = area * uniformLoad;
-                        nodeLoads[massNr, massTg] = new Vector3d(load);
+                        nodeLoads[rowIndex, colIndex] = new Vector3d(load);
                     }
                 }
             }

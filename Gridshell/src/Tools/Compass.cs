@@ -546,7 +546,7 @@ namespace Gridshell.Tools
             {
                 TaskInfo taskInfo = (TaskInfo)data;
 
-                #region MyRegion
+                #region Quadrant meshing.
 
                 Stopwatch sw = new Stopwatch();
                 sw.Restart();
@@ -623,7 +623,7 @@ namespace Gridshell.Tools
 
             List<Point3d>[] meshDxTable = new List<Point3d>[4];
 
-            #region Sequential computing.
+            #region Parallel computing.
 
             for (int i = 0; i < 4; i++)
             {

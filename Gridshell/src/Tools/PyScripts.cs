@@ -83,30 +83,30 @@ namespace Gridshell.Tools
         /// </summary>
         public static Point3d?[,] MeshQuadrant(Brep brep, List<Point3d> dxA_points, List<Point3d> dxB_points, double w, double intersection_tolerance)
         {
-            int countA = dxB_points.Count;
-            int countB = dxA_points.Count;
+            int countB = dxB_points.Count;
+            int countA = dxA_points.Count;
 
-            Point3d?[,] q = new Point3d?[countA, countB];
-            for (int i = 0; i < countA; i++)
+            Point3d?[,] q = new Point3d?[countB, countA];
+            for (int i = 0; i < countB; i++)
 			{
-                for (int j = 0; j < countB; j++)
+                for (int j = 0; j < countA; j++)
                 {
                     q[i, j] = null;
                 }
 			}
-            for (int j = 0; j < countB; j++)
+            for (int j = 0; j < countA; j++)
 			{
                 q[0, j] = dxA_points[j];
 			}
 
-            for (int i = 0; i < countA - 1; i++)
+            for (int i = 0; i < countB - 1; i++)
             {
                 q[i + 1, 0] = dxB_points[i + 1];
 
                 // Each new node lies w from its left neighbour q[i+1, j-1] and w from the node
                 // below, q[i, j]. The two spheres meet in a circle, and the brep cuts that circle
                 // where such nodes can lie.
-                for (int j = 1; j < countB; j++)
+                for (int j = 1; j < countA; j++)
                 {
                     // A row stops where the row below stopped, so the filled part of each row is
                     // never longer than the row below. The rest stays null.

@@ -558,7 +558,7 @@ namespace Gridshell.Tools
                 double angle;
                 Vector3d vct;
                 Vector3d crv;
-                List<KeyValuePair<double, Point3d>> dict = new List<KeyValuePair<double, Point3d>>();
+                List<KeyValuePair<double, Point3d>> anglePoints = new List<KeyValuePair<double, Point3d>>();
 
                 Vector3d v1 = new Vector3d(points[0] - refpoint);
                 v1.Unitize();
@@ -586,9 +586,9 @@ namespace Gridshell.Tools
                     }
                     // Two points at the same signed angle from refpoint, such as duplicates, are
                     // both kept, in their input order.
-                    dict.Add(new KeyValuePair<double, Point3d>(angle, pt));
+                    anglePoints.Add(new KeyValuePair<double, Point3d>(angle, pt));
                 }
-                IEnumerable<Point3d> output = from entry in dict orderby entry.Key select entry.Value;
+                IEnumerable<Point3d> output = from entry in anglePoints orderby entry.Key select entry.Value;
                 return output.ToList();
             }
             else return new List<Point3d>();
@@ -609,7 +609,7 @@ namespace Gridshell.Tools
                 double angle;
                 Vector3d vct;
                 Vector3d crv;
-                List<KeyValuePair<double, Point3d>> dict = new List<KeyValuePair<double, Point3d>>();
+                List<KeyValuePair<double, Point3d>> anglePoints = new List<KeyValuePair<double, Point3d>>();
 
                 Vector3d v1 = new Vector3d(points[0] - refpoint);
                 v1.Unitize(); zref.Unitize();
@@ -632,9 +632,9 @@ namespace Gridshell.Tools
                     {
                         angle = -1 * Vector3d.VectorAngle(v1, vct);
                     }
-                    dict.Add(new KeyValuePair<double, Point3d>(angle, pt));
+                    anglePoints.Add(new KeyValuePair<double, Point3d>(angle, pt));
                 }
-                IEnumerable<Point3d> output = from entry in dict orderby entry.Key select entry.Value;
+                IEnumerable<Point3d> output = from entry in anglePoints orderby entry.Key select entry.Value;
                 return output.ToList();
             }
             else return new List<Point3d>();
@@ -654,7 +654,7 @@ namespace Gridshell.Tools
                 double angle;
                 Vector3d vct;
                 Vector3d crv;
-                List<KeyValuePair<double, Point3d>> dict = new List<KeyValuePair<double, Point3d>>();
+                List<KeyValuePair<double, Point3d>> anglePoints = new List<KeyValuePair<double, Point3d>>();
 
                 // The centroid serves as pivot, so the angles are measured around the contour's
                 // mean point.
@@ -677,9 +677,9 @@ namespace Gridshell.Tools
                     {
                         angle = -1 * Vector3d.VectorAngle(v1, vct);
                     }
-                    dict.Add(new KeyValuePair<double, Point3d>(angle, pt));
+                    anglePoints.Add(new KeyValuePair<double, Point3d>(angle, pt));
                 }
-                IEnumerable<Point3d> output = from entry in dict orderby entry.Key select entry.Value;
+                IEnumerable<Point3d> output = from entry in anglePoints orderby entry.Key select entry.Value;
                 return output.ToList();
             }
             else return new List<Point3d>();

@@ -390,8 +390,8 @@ namespace Gridshell.GHComponents
             List<Curve> crv_h = new List<Curve>(polylines_H.Count);
             List<Curve> crv_v = new List<Curve>(polylines_V.Count);
 
-            List<Line> diag1_tmp = new List<Line>();
-            List<Line> diag2_tmp = new List<Line>();
+            List<Line> lines_HV = new List<Line>();
+            List<Line> lines_VD = new List<Line>();
 
 
             for (int i = 0; i < res_d1_gspts.Count; i++)
@@ -466,8 +466,8 @@ namespace Gridshell.GHComponents
                         Point3d vp = polylines_V[v2_row][v2_col] - excentricity * normal;
                         pl.Add(vp);
 
-                        diag1_tmp.Add(new Line(polylines_H[v1_row][v1_col], polylines_V[v2_row][v2_col]));
-                        diag2_tmp.Add(new Line(polylines_V[v2_row][v2_col], vp));
+                        lines_HV.Add(new Line(polylines_H[v1_row][v1_col], polylines_V[v2_row][v2_col]));
+                        lines_VD.Add(new Line(polylines_V[v2_row][v2_col], vp));
 
                     }
 
@@ -535,7 +535,7 @@ namespace Gridshell.GHComponents
                     hole_triangulation = false;
                     // Reserves one diagonal slot per diagonal hit by stepping 0, T_rate, 2*T_rate
                     // and so on below nd, that is nd / T_rate rounded up.
-                    e = this.nH + this.nV + (nd + T_rate - 1) / T_rate; ;
+                    e = this.nH + this.nV + (nd + T_rate - 1) / T_rate;
                     break;
             }
 

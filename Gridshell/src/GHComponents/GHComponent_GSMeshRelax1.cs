@@ -216,11 +216,11 @@ namespace Gridshell.GHComponents
 
                 List<GSPolyline> D1 = data.Value.GetGSPolylines("D1");
                 List<GSPolyline> D2 = data.Value.GetGSPolylines("D2");
-                List<Polyline> polylines_D11 = new List<Polyline>(this.polylines_D1.Count);
-                List<Polyline> polylines_D22 = new List<Polyline>(this.polylines_D2.Count);
+                List<Polyline> polylines_D1_with_ex = new List<Polyline>(this.polylines_D1.Count);
+                List<Polyline> polylines_D2_with_ex = new List<Polyline>(this.polylines_D2.Count);
 
-                List<Curve> za = new List<Curve>(polylines_H.Count);
-                List<Curve> zb = new List<Curve>(polylines_V.Count);
+                List<Curve> curves_H = new List<Curve>(polylines_H.Count);
+                List<Curve> curves_V = new List<Curve>(polylines_V.Count);
 
                 List<Line> HV = new List<Line>();
                 List<Line> VD = new List<Line>();
@@ -253,18 +253,16 @@ namespace Gridshell.GHComponents
                             // that the tangent at the node is smooth, rather than taken from a
                             // single polyline segment.
                             Curve z0 = Curve.CreateInterpolatedCurve(polylines_H[master_pl_index], 3);
-                            var temp_0 = polylines_H[master_pl_index][master_pt_index];
-                            double t0; z0.ClosestPoint(temp_0, out t0);
+                            double t0; z0.ClosestPoint(polylines_H[master_pl_index][master_pt_index], out t0);
                             Vector3d T0 = z0.TangentAt(t0);
 
-                            za.Add(z0);
+                            curves_H.Add(z0);
 
                             Curve z1 = Curve.CreateInterpolatedCurve(polylines_V[slave_pl_index], 3);
-                            var temp = polylines_V[slave_pl_index][slave_pt_index];
-                            double t1; z1.ClosestPoint(temp, out t1);
+                            double t1; z1.ClosestPoint(polylines_V[slave_pl_index][slave_pt_index], out t1);
                             Vector3d T1 = z1.TangentAt(t1);
 
-                            zb.Add(z1);
+                            curves_V.Add(z1);
 
                             // new temp point 
                             Vector3d n = Vector3d.CrossProduct(T0, T1);
@@ -281,7 +279,7 @@ namespace Gridshell.GHComponents
                         }
                     }
                    
-                    polylines_D11.Add(D1_with_ex);
+                    polylines_D1_with_ex.Add(D1_with_ex);
                 }
 
                 
@@ -306,17 +304,15 @@ namespace Gridshell.GHComponents
                             int slave_pt_index = D2[i][j].MasterNode.SlaveNodes[1].Num - 1;
 
                             Curve z0 = Curve.CreateInterpolatedCurve(polylines_H[master_pl_index], 3);
-                            var temp_0 = polylines_H[master_pl_index][master_pt_index];
-                            double t0; z0.ClosestPoint(temp_0, out t0);
+                            double t0; z0.ClosestPoint(polylines_H[master_pl_index][master_pt_index], out t0);
                             Vector3d T0 = z0.TangentAt(t0);
 
-                            za.Add(z0);
+                            curves_H.Add(z0);
 
                             Curve z1 = Curve.CreateInterpolatedCurve(polylines_V[slave_pl_index], 3);
-                            var temp_1 = polylines_V[slave_pl_index][slave_pt_index];
-                            double t1; z1.ClosestPoint(temp_1, out t1);
+                            double t1; z1.ClosestPoint(polylines_V[slave_pl_index][slave_pt_index], out t1);
                             Vector3d T1 = z1.TangentAt(t1);
-                            zb.Add(z1);
+                            curves_V.Add(z1);
 
                             // new temp point 
                             Vector3d n = Vector3d.CrossProduct(T0, T1);
@@ -334,7 +330,7 @@ namespace Gridshell.GHComponents
                         }
                     }
                    
-                    polylines_D22.Add(D2_with_ex);
+                    polylines_D2_with_ex.Add(D2_with_ex);
                 }
 
                 // The output indices follow the registration order in RegisterOutputParams, so
@@ -357,8 +353,8 @@ namespace Gridshell.GHComponents
 
                 DA.SetDataList(11, polylines_H);
                 DA.SetDataList(12, polylines_V);
-                DA.SetDataList(13, polylines_D11);
-                DA.SetDataList(14, polylines_D22);
+                DA.SetDataList(13, polylines_D1_with_ex);
+                DA.SetDataList(14, polylines_D2_with_ex);
                 
                 DA.SetDataList(15, HV);
                 DA.SetDataList(16, VD);

@@ -79,12 +79,9 @@ namespace Gridshell.GHData
         public override bool CastTo<Q>(ref Q target)
         {
             // These checks only print to the Rhino command line and do not affect the result.
-            bool s = typeof(Q).IsAssignableFrom(typeof(Brep));
-            RhinoApp.WriteLine(s.ToString());
-            bool t = typeof(Q).IsAssignableFrom(typeof(List<Brep>));
-            RhinoApp.WriteLine(t.ToString());
-            bool u = typeof(Q).IsAssignableFrom(typeof(GH_Brep));
-            RhinoApp.WriteLine(u.ToString());
+            RhinoApp.WriteLine(typeof(Q).IsAssignableFrom(typeof(Brep)).ToString());
+            RhinoApp.WriteLine(typeof(Q).IsAssignableFrom(typeof(List<Brep>)).ToString());
+            RhinoApp.WriteLine(typeof(Q).IsAssignableFrom(typeof(GH_Brep)).ToString());
             RhinoApp.WriteLine(typeof(Q).IsAssignableFrom(typeof(List<GH_Brep>)).ToString());
             // Passes only for the types that can hold the whole list, such as object; a single
             // GH_Brep cannot hold every facet.

@@ -219,21 +219,15 @@ namespace Gridshell.GSModel
         /// </summary>
         private Brep GetFacetSrf(List<Point3d>[] subfacet_pts, double tolerance)
         {
-            Brep srf = null;
-
-            Brep srf_subfacet = null;
             Brep[] srf_subfacets = new Brep[4];
             for (int i = 0; i < 4; i++)
             {
-                srf_subfacet = GetSubFacetSrf(subfacet_pts[i], tolerance);
-                srf_subfacets[i] = srf_subfacet;
+                srf_subfacets[i] = GetSubFacetSrf(subfacet_pts[i], tolerance);
             }
             // Quarters without points have no surface and are left out; with none left the facet
             // has no surface.
             Brep[] joined = Brep.JoinBreps(srf_subfacets.Where(b => b != null), tolerance);
-            srf = joined != null && joined.Length > 0 ? joined[0] : null;
-
-            return srf;
+            return joined != null && joined.Length > 0 ? joined[0] : null;
         }
         private GSMasterNode[][,] GetSubFacets(GSMasterNode[,] F)
         {

@@ -215,8 +215,7 @@ namespace Gridshell.GSModel
                 // It is placed at row 0, column 0, and later padding moves it.
                 if (masterDic[key].SlaveCount > 1)
                 {
-                    bool[] array = {false,false};
-                    DIRtable.Add(masterDic[key], array);
+                    DIRtable.Add(masterDic[key], new bool[] { false, false });
                     masterDic[key].Row = 0;
                     masterDic[key].Column = 0;
                     tempL.Add(new List<GSMasterNode>());
@@ -479,7 +478,6 @@ namespace Gridshell.GSModel
         private void Init_GSFacets(double tolerance) // must be called AFTER Init_OrderGSPolylines
         {
             GSMasterNode P;
-            GSFacet F;
 
             // Facets read neighbours from this table, so the table must be complete before this
             // runs.
@@ -494,8 +492,7 @@ namespace Gridshell.GSModel
                     P = T[l, c];
                     if (P != null)
                     {
-                        F = new GSFacet(P, T, tolerance);
-                        P.Facet = F;
+                        P.Facet = new GSFacet(P, T, tolerance);
                     }
                 }
             }

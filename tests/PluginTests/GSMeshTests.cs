@@ -16,7 +16,7 @@ using Xunit;
 namespace PluginTests
 {
     /// <summary>
-    /// The Gridshell model jobs. The expired components are tested behind their expiry check,
+    /// The Gridshell model and its components. The expired components are tested behind their expiry check,
     /// through the model and tool calls their SolveInstance makes; the three relax components run
     /// as components.
     /// </summary>
@@ -91,7 +91,7 @@ namespace PluginTests
             Assert.Equal(Expired, Assert.Throws<Exception>(() => new GHComponent_Model()).Message);
         }
 
-        // Job 20: the host reads GridshellInfo and creates every component.
+        // The host reads GridshellInfo and creates every component.
         [Fact]
         public void PluginLoad_OnlyTheRelaxComponentsCanBeCreated()
         {
@@ -117,7 +117,7 @@ namespace PluginTests
             Assert.Equal(19, refused);
         }
 
-        // Job 10 (Model): node table, numbering and the families read back from the table.
+        // Model: node table, numbering and the families read back from the table.
         [Fact]
         public void Model_NodeTableNumberingAndFamilies()
         {
@@ -155,7 +155,7 @@ namespace PluginTests
             Same(d2[2], Pt(1, 2, 0.5), Pt(2, 1, 0.5));
         }
 
-        // Job 11 (Model - Old): flat X0, current Xc, facets with the domain's normals, snow, GSA.
+        // Model - Old: flat X0, current Xc, facets with the domain's normals, snow, GSA.
         [Fact]
         public void MeshModel_FlatLayoutDomainNormalsSnowAndGsaFile()
         {
@@ -188,7 +188,7 @@ namespace PluginTests
             Assert.DoesNotContain(lines, l => l.StartsWith("LOAD"));
         }
 
-        // Rule: GetXc(rf, offset) keeps every rf-th D1 line on both sides of the middle.
+        // GetXc(rf, offset) keeps every rf-th D1 line on both sides of the middle.
         [Fact]
         public void Viewers_RefinedDiagonalsAreEvenlySpaced()
         {
@@ -199,13 +199,13 @@ namespace PluginTests
                 h.Add(new Polyline(Enumerable.Range(0, 7).Select(i => new Point3d(i, k, 0))));
                 v.Add(new Polyline(Enumerable.Range(0, 7).Select(i => new Point3d(k, i, 0))));
             }
-            List<List<Polyline>> rf = new GSMesh(h, v, new List<Polyline>(), new List<Polyline>(), 1).GetXc(3, 1);
+            List<List<Polyline>> refined = new GSMesh(h, v, new List<Polyline>(), new List<Polyline>(), 1).GetXc(3, 1);
             // Along a D1 line, x - y stays the same.
-            List<double> kept = rf[2].Select(pl => pl[0].X - pl[0].Y).OrderBy(d => d).ToList();
+            List<double> kept = refined[2].Select(pl => pl[0].X - pl[0].Y).OrderBy(d => d).ToList();
             Assert.Equal(new double[] { -5, -2, 1, 4 }, kept);
         }
 
-        // Job 12: MeshViewer (GetXc), MeshViewer_2 (GetXc(rf, 1)), GridViewer (GetX0 on a plane).
+        // MeshViewer (GetXc), MeshViewer_2 (GetXc(rf, 1)), GridViewer (GetX0 on a plane).
         [Fact]
         public void Viewers_CurrentRefinedAndFlatGrids()
         {
@@ -215,11 +215,11 @@ namespace PluginTests
             Same(xc[1][2], Pt(2, 0, 0.5), Pt(2, 1, 0.5), Pt(2, 2, 0.5));
 
             // rf 2 keeps every second line counted from the middle one.
-            List<List<Polyline>> rf = m.GetXc(2, 1);
-            Same(rf[0].Single(), Pt(0, 1, 0.5), Pt(1, 1, 0.5), Pt(2, 1, 0.5));
-            Same(rf[1].Single(), Pt(1, 0, 0.5), Pt(1, 1, 0.5), Pt(1, 2, 0.5));
-            Same(rf[2].Single(), Pt(0, 0, 0.5), Pt(1, 1, 0.5), Pt(2, 2, 0.5));
-            Same(rf[3].Single(), Pt(0, 2, 0.5), Pt(1, 1, 0.5), Pt(2, 0, 0.5));
+            List<List<Polyline>> refined = m.GetXc(2, 1);
+            Same(refined[0].Single(), Pt(0, 1, 0.5), Pt(1, 1, 0.5), Pt(2, 1, 0.5));
+            Same(refined[1].Single(), Pt(1, 0, 0.5), Pt(1, 1, 0.5), Pt(1, 2, 0.5));
+            Same(refined[2].Single(), Pt(0, 0, 0.5), Pt(1, 1, 0.5), Pt(2, 2, 0.5));
+            Same(refined[3].Single(), Pt(0, 2, 0.5), Pt(1, 1, 0.5), Pt(2, 0, 0.5));
 
             var p = new Plane(new Point3d(10, 0, 0), new Vector3d(0, 0, 1));
             Vector3d v1 = p.XAxis, v2 = p.XAxis;
@@ -230,7 +230,7 @@ namespace PluginTests
             Same(x0[2][0], flat(0, 0), flat(1, 1), flat(2, 2));
         }
 
-        // Job 13 (FacetViewer, ALL false): the one full facet of the grid.
+        // FacetViewer, ALL false: the one full facet of the grid.
         [Fact]
         public void FacetViewer_InteriorFacetTypeSurfaceCentreAreaVector()
         {
@@ -254,7 +254,7 @@ namespace PluginTests
             Assert.False(goo.CastTo(ref one));
         }
 
-        // Job 14: load cases on a grid tilted as z = x (centre facet: area sqrt2, normal (-1,0,1)/sqrt2).
+        // Load cases on a grid tilted as z = x (centre facet: area sqrt2, normal (-1,0,1)/sqrt2).
         [Fact]
         public void LoadCases_NodalPressureSnowWindAndViewer()
         {
@@ -284,7 +284,7 @@ namespace PluginTests
             Near(new Vector3d(-1, 0, 1), T[1, 1].Facet.Area * T[1, 1].Facet.Normal);
         }
 
-        // Job 15 (LinkToGSA): nodes, elements and loads in the .gwa file.
+        // LinkToGSA: nodes, elements and loads in the .gwa file.
         [Fact]
         public void Gsa_WritesNodeElementAndLoadRecords()
         {
@@ -310,7 +310,7 @@ namespace PluginTests
             Assert.All(loads, l => Assert.Equal(new[] { "1", "0", "0", "-2" }, new[] { l[1], l[3], l[4], l[5] }));
         }
 
-        // Job 16 (MecaPolyline): strains per segment and curvatures, input 0 being the initial shape.
+        // MecaPolyline: strains per segment and curvatures, input 0 being the initial shape.
         [Fact]
         public void MecaPolyline_StrainEverySegmentAndCurvature()
         {
@@ -343,7 +343,7 @@ namespace PluginTests
                 for (int x = 0; x < 3; x++) Near(H[y][x + 1], V[x][y + 1], 1e-6);
         }
 
-        // Job 18: GSMesh DR, pinned lath ends, unbraced, nodal load.
+        // GSMesh DR, pinned lath ends, unbraced, nodal load.
         [Fact]
         public void GSMeshRelax_LoadedGridSagsWithJoinedCrossings()
         {
@@ -359,10 +359,10 @@ namespace PluginTests
             Assert.All(H.Concat(V), pl => Assert.Equal(0, Math.Abs(pl[0].Z) + Math.Abs(pl[pl.Count - 1].Z), 9));
             // Diagonals are rebuilt on the relaxed V nodes (excentricity 0).
             Near(V[1][2], Run.Out<Polyline>(c, 13)[0][1], 1e-9);
-            Assert.True(Run.Out<double>(c, 7).Last() < 1e-15, "energy ends below Eclim");
+            Assert.True(Run.Out<double>(c, 7).Last() < c.solver.Eclim, "energy ends below Eclim");
         }
 
-        // Job 18: GSMesh - relax with ex: no load, excentric joints hold H and V laths ex apart.
+        // GSMesh - relax with ex: no load, excentric joints hold H and V laths ex apart.
         [Fact]
         public void GSMeshRelax1_ExcentricJointsSetLathsApart()
         {
@@ -380,7 +380,7 @@ namespace PluginTests
             Assert.All(V, pl => Assert.True(pl[0].Z < -1e-3));
         }
 
-        // Job 18: GSMesh - relax 2: all lath ends pinned, and the ends of every second D1.
+        // GSMesh - relax 2: all lath ends pinned, and the ends of every second D1.
         [Fact]
         public void GSMeshRelax2_SagsWithPinnedLathAndDiagonalEnds()
         {
@@ -426,7 +426,7 @@ namespace PluginTests
             }
         }
 
-        // Rule: when the step divides the diagonal count (2 D1 lines, step 2) no slot stays null.
+        // When the step divides the diagonal count (2 D1 lines, step 2) no slot stays null.
         [Fact]
         public void Relax_ElementArrayHasNoNullSlotWhenStepDividesDiagonals()
         {
@@ -443,7 +443,7 @@ namespace PluginTests
             }
         }
 
-        // Rule: a hole in the grid stays a null cell in the table, the families and the loads.
+        // A hole in the grid stays a null cell in the table, the families and the loads.
         [Fact]
         public void NodeTable_HoleStaysNull()
         {

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace PluginTests
 {
-    /// <summary>Marsupilami jobs 1-6 and 20, then the rules of the DR solver they rest on.</summary>
+    /// <summary>The Marsupilami components and the plug-in's loading, then the rules of the DR solver they rest on.</summary>
     [Collection("MessageLoop")]
     public class MarsupilamiTests
     {

@@ -16,9 +16,9 @@ using Xunit;
 namespace PluginTests
 {
     /// <summary>
-    /// The Gridshell model and its components. The expired components are tested behind their expiry check,
-    /// through the model and tool calls their SolveInstance makes; the three relax components run
-    /// as components.
+    /// The Gridshell model and its components. The expired components are tested behind their
+    /// expiry check, through the model and tool calls their SolveInstance makes; the three relax
+    /// components run as components.
     /// </summary>
     [Collection("MessageLoop")]
     public class GSMeshTests
